@@ -168,25 +168,25 @@ namespace MivaVel
             serv.Name = "FXCM";
             serv.Address = "";
             serv.Categories = new List<SymbolData.Categories>();
-            serv.Categories.Add(SymbolData.Categories.Currencies);
-            serv.Categories.Add(SymbolData.Categories.Metals);
-            serv.Categories.Add(SymbolData.Categories.Stocks);
-            serv.Categories.Add(SymbolData.Categories.Indices);
+            serv.Categories.Add(SymbolData.Categories.Forex);
+            serv.Categories.Add(SymbolData.Categories.Bullion);
+            serv.Categories.Add(SymbolData.Categories.Shares);
+            serv.Categories.Add(SymbolData.Categories.Index);
             this.ServerList.Add(serv);
 
             serv = new ServerDefinition();
             serv.Name = "IBKR";
             serv.Address = "";
             serv.Categories = new List<SymbolData.Categories>();
-            serv.Categories.Add(SymbolData.Categories.Currencies);
+            serv.Categories.Add(SymbolData.Categories.Forex);
             this.ServerList.Add(serv);
 
             serv = new ServerDefinition();
             serv.Name = "Swissquote";
             serv.Address = "";
             serv.Categories = new List<SymbolData.Categories>();
-            serv.Categories.Add(SymbolData.Categories.Currencies);
-            serv.Categories.Add(SymbolData.Categories.Indices);
+            serv.Categories.Add(SymbolData.Categories.Forex);
+            serv.Categories.Add(SymbolData.Categories.Index);
             this.ServerList.Add(serv);
 
             serv = new ServerDefinition();
@@ -2676,8 +2676,8 @@ namespace MivaVel
 
         private void ServerLogCall(string msg, LogLevel level)
         {
-            // Only messages at Debug level or above reach the log.
-            if(level >= LogLevel.Debug)
+            // Messages at every level reach the log.
+            if(level >= LogLevel.Unimportant)
             {
                 this.LogMessage(msg);
             }
@@ -2694,11 +2694,11 @@ namespace MivaVel
                 {
                     resp = this.MainComm.WaitResponse(0, -1);
 
-                    if(resp.Type != ClientComm.ResponseType.None)
+                    if(resp.Type != ClientComm.ResponseType.Nothing)
                     {
                         this.HandleServerMessage(resp);
                     }
-                } while(resp.Type != ClientComm.ResponseType.None);
+                } while(resp.Type != ClientComm.ResponseType.Nothing);
             }
         }
 
@@ -2708,11 +2708,11 @@ namespace MivaVel
 
             switch(resp.Type)
             {
-                case ClientComm.ResponseType.Connected:
+                case ClientComm.ResponseType.ServerConnect:
                     this.ServerConnected();
                     break;
 
-                case ClientComm.ResponseType.Error:
+                case ClientComm.ResponseType.ResultCode:
                     msg = (ClientComm.ResultMessage)resp.Item;
                     break;
             }
@@ -2725,7 +2725,7 @@ namespace MivaVel
                 {
                     this.ReqSymbols = -1;
 
-                    if(resp.Type == ClientComm.ResponseType.Symbols)
+                    if(resp.Type == ClientComm.ResponseType.SymbolStates)
                     {
                         this.ReturnedSymbols(resp.Item as SymbolData[]);
                     }
@@ -2740,7 +2740,7 @@ namespace MivaVel
                 {
                     this.ReqTicks = -1;
 
-                    if(resp.Type == ClientComm.ResponseType.Ticks)
+                    if(resp.Type == ClientComm.ResponseType.TickValues)
                     {
                         this.ReturnedTicks((ClientComm.ReturnedTicksInfo)resp.Item);
                     }
@@ -2769,12 +2769,12 @@ namespace MivaVel
             {
                 if(this.TickList.Count == 0)
                 {
-                    this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.ReturnFirst, 1, false);
+                    this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.FirstOne, 1, false);
                 }
 
                 if(this.TickList.Count == 1)
                 {
-                    this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.ReturnLast, 1, false);
+                    this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.LastOne, 1, false);
                 }
             }
             return this.ReqTicks >= 0;
@@ -2817,7 +2817,7 @@ namespace MivaVel
                     }
                     else
                     {
-                        this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, DateTime.MinValue, this.ReadTicksFrom, ClientComm.RequestFlags.ReturnLast, 1, false);
+                        this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, DateTime.MinValue, this.ReadTicksFrom, ClientComm.RequestFlags.LastOne, 1, false);
                     }
                 }
                 else if(this.ReadTicksTo < this.TickList[this.TickList.Count - 1].TimeStamp)
@@ -2828,7 +2828,7 @@ namespace MivaVel
                     }
                     else
                     {
-                        this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, this.ReadTicksTo, DateTime.MaxValue, ClientComm.RequestFlags.ReturnFirst, 1, false);
+                        this.ReqTicks = this.MainComm.ReadTickValues(this.AllSymbols[this.RunningSymbol].MappedName, this.ReadTicksTo, DateTime.MaxValue, ClientComm.RequestFlags.FirstOne, 1, false);
                     }
                 }
             }

@@ -286,7 +286,7 @@ namespace TradeClient
 
          // If reading the body fails, the result still carries BadResponse and an empty message
          // instead of throwing.
-         res.Code = (long)ErrorCodes.BadResponse;
+         res.Code = (long)ErrorCodes.BrokenResponse;
          res.Message = "";
          try
             { 
@@ -329,7 +329,7 @@ namespace TradeClient
             // otherwise it stays used forever.
             if(rslt < 0) ClearSeqNum(seq);
             }
-         else rslt = (int)ErrorCodes.ResourceError;
+         else rslt = (int)ErrorCodes.LimitReached;
 
          return(rslt);
          }
@@ -338,7 +338,7 @@ namespace TradeClient
          {
          BinaryBuffer mb = new BinaryBuffer(msg.Data, msg.DataLen);
          PriceDataRow []vals;
-         int numvals = (int)ErrorCodes.BadResponse;
+         int numvals = (int)ErrorCodes.BrokenResponse;
          ResultMessage res;
          Object rslt;
 
@@ -348,7 +348,7 @@ namespace TradeClient
             // 21 bytes is taken as the smallest size of one row, so a count larger than the
             // remaining data can allow is rejected before allocating. For example 10 rows need at
             // least 210 bytes left.
-            if(mb.Remaining() < ((long)numvals * 21)) numvals = (int)ErrorCodes.BadResponse;
+            if(mb.Remaining() < ((long)numvals * 21)) numvals = (int)ErrorCodes.BrokenResponse;
             }
 
          // numvals is negative either from the length check or from a negative count sent by the
@@ -457,7 +457,7 @@ namespace TradeClient
          Object rslt;
          if(msg.Processed == null)
             {
-            res.Code = (long)ErrorCodes.BadResponse;
+            res.Code = (long)ErrorCodes.BrokenResponse;
             res.Message = "Bad Server Response";
             rslt = res;
             }
@@ -482,7 +482,7 @@ namespace TradeClient
             rslt = ReadTickValuesID(sym, from, to, flags, maxcount, (Byte)seq, allowzero);
             if(rslt < 0) ClearSeqNum(seq);
             }
-         else rslt = (int)ErrorCodes.ResourceError;
+         else rslt = (int)ErrorCodes.LimitReached;
          return(rslt);
          }
 
@@ -492,7 +492,7 @@ namespace TradeClient
          BinaryBuffer mbuf = new BinaryBuffer();
          NetMessage msg = new NetMessage();
 
-         int rslt = (int)ErrorCodes.BadResponse;
+         int rslt = (int)ErrorCodes.BrokenResponse;
          mbuf.AddString(sym);
          // Without IncludeFirst the start is moved 1 ms later so a tick exactly at FROM is left
          // out.
@@ -529,7 +529,7 @@ namespace TradeClient
          PriceDataRow []valrows;
          ReturnedTicksInfo retinfo;
          BitBuffer bits;
-         int numvals = (int)ErrorCodes.BadResponse;
+         int numvals = (int)ErrorCodes.BrokenResponse;
          ResultMessage res;
          Object rslt = null;
          int bnum, erun;
@@ -547,7 +547,7 @@ namespace TradeClient
             // checked against 17 bytes per row.
             if((numvals & 0x10000000) == 0)
                {
-               if(mb.Length() < (long)numvals * 17 + mb.Pos()) numvals = (int)ErrorCodes.BadResponse;
+               if(mb.Length() < (long)numvals * 17 + mb.Pos()) numvals = (int)ErrorCodes.BrokenResponse;
                }
             }			
 			
@@ -570,19 +570,19 @@ namespace TradeClient
                   numvals = PackData.DecompressDates(bits, out tstamps);
                   if(numvals < 0)
                      {
-                     if(numvals == (int)ErrorCodes.HuffmanError) Ctrl.LogMessage("Bad Huffman TimeStamp Tree", LogLevel.Severe);
+                     if(numvals == (int)ErrorCodes.HuffmanTable) Ctrl.LogMessage("Bad Huffman TimeStamp Tree", LogLevel.Severe);
                      if(numvals == (int)ErrorCodes.HuffmanValues) Ctrl.LogMessage("Bad Huffman TimeStamp Values", LogLevel.Severe);
                      }
                   else if(numvals != valrows.Length) 
                      { 
                      Ctrl.LogMessage("Huffman Timestamps Count=" + numvals.ToString() + "  Expected=" + valrows.Length.ToString(), LogLevel.Severe);
-                     numvals = (int)ErrorCodes.BadData;
+                     numvals = (int)ErrorCodes.HuffmanValues;
                      }
                   }
                else 
                   { 
                   Ctrl.LogMessage("Missing TimeStamp BitBuffer", LogLevel.Severe);
-                  numvals = (int)ErrorCodes.BadData;
+                  numvals = (int)ErrorCodes.HuffmanValues;
                   }
 
                // Prices are only decoded when timestamps succeeded with a positive count; a zero
@@ -595,19 +595,19 @@ namespace TradeClient
                      numvals = PackData.DecompressPrices(bits, out priceA, out priceB);
                      if(numvals < 0)
                         {
-                        if(numvals == (int)ErrorCodes.HuffmanError) Ctrl.LogMessage("Bad Huffman Rate Tree", LogLevel.Severe);
+                        if(numvals == (int)ErrorCodes.HuffmanTable) Ctrl.LogMessage("Bad Huffman Rate Tree", LogLevel.Severe);
                         if(numvals == (int)ErrorCodes.HuffmanValues) Ctrl.LogMessage("Bad Huffman Rate Values", LogLevel.Severe);
                         }
                      else if(numvals != valrows.Length) 
                         { 
                         Ctrl.LogMessage("Huffman Rates Count=" + numvals.ToString() + "  Expected=" + valrows.Length.ToString(), LogLevel.Severe);
-                        numvals = (int)ErrorCodes.BadData;
+                        numvals = (int)ErrorCodes.HuffmanValues;
                         }
                      }
                   else 
                      { 
                      Ctrl.LogMessage("Missing Rate BitBuffer", LogLevel.Severe);
-                     numvals = (int)ErrorCodes.BadData;
+                     numvals = (int)ErrorCodes.HuffmanValues;
                      }
                   }
 
@@ -639,7 +639,7 @@ namespace TradeClient
                   catch
                      {
                      Ctrl.LogMessage("Missing Dealables Data", LogLevel.Severe);
-                     numvals = (int)ErrorCodes.BadData;
+                     numvals = (int)ErrorCodes.HuffmanValues;
                      }
                   }
 
@@ -664,7 +664,7 @@ namespace TradeClient
                   catch
                      {
                      Ctrl.LogMessage("Missing TimeOffsets Data", LogLevel.Severe);
-                     numvals = (int)ErrorCodes.BadData;
+                     numvals = (int)ErrorCodes.HuffmanValues;
                      }
                   }
 			  }
@@ -755,7 +755,7 @@ namespace TradeClient
                   }
                if(rslt < 0) ClearSeqNum(seq);
                }
-            else rslt = (int)ErrorCodes.ResourceError;
+            else rslt = (int)ErrorCodes.LimitReached;
             }
          else rslt = ReadActiveSymbolPrices();
 
@@ -840,7 +840,7 @@ namespace TradeClient
             }
          catch(Exception e)
             {
-            res.Code = (long)ErrorCodes.BadData;
+            res.Code = (long)ErrorCodes.HuffmanValues;
             res.Message = "Bad Response Exception: " + e.ToString();
             rslt = res;
             }
@@ -890,13 +890,13 @@ namespace TradeClient
                {
                return(val);
                }
-            res.Code = (long)ErrorCodes.BadResponse;
+            res.Code = (long)ErrorCodes.BrokenResponse;
             res.Message = "Invalid Identity: " + grpid;
             return(res);
             }
          catch(Exception e)
             {
-            res.Code = (long)ErrorCodes.BadData;
+            res.Code = (long)ErrorCodes.HuffmanValues;
             res.Message = "Bad Response Exception: " + e.ToString();
             return(res);
             }
@@ -926,7 +926,7 @@ namespace TradeClient
 
          if((int)Ctrl.CurrentCommVer >= 4000)
             {
-            rslt = (int)ErrorCodes.BadResponse;
+            rslt = (int)ErrorCodes.BrokenResponse;
             mbuf.AddString(sym);
             mbuf.AddInt32((uint)period);
             // Candle bounds move by one second, not one millisecond as for ticks.
@@ -951,9 +951,9 @@ namespace TradeClient
                   }
                if(rslt < 0) ClearSeqNum(seq);
                }
-            else rslt = (int)ErrorCodes.ResourceError;
+            else rslt = (int)ErrorCodes.LimitReached;
             }
-         else rslt = (int)ErrorCodes.WrongServerVersion;
+         else rslt = (int)ErrorCodes.Unsupported;
          return(rslt);
          }
 
@@ -970,7 +970,7 @@ namespace TradeClient
             rslt = Ctrl.DecodeCandleMessage(msg, out symname);
             if(rslt == null)
                {
-               res.Code = (long)ErrorCodes.BadData;
+               res.Code = (long)ErrorCodes.HuffmanValues;
                res.Message = "Bad Server Response";
                rslt = res;
                }
@@ -1164,7 +1164,7 @@ namespace TradeClient
 
          if((int)Ctrl.CurrentCommVer >= 4000)
             {
-            rslt = (int)ErrorCodes.BadResponse;
+            rslt = (int)ErrorCodes.BrokenResponse;
             mbuf.AddString(sym);
             if((flags & RequestFlags.IncludeFirst) == 0) from = from.AddSeconds(1);
             if((flags & RequestFlags.IncludeLast) == 0) to = to.AddSeconds(-1);
@@ -1184,9 +1184,9 @@ namespace TradeClient
                   }
                if(rslt < 0) ClearSeqNum(seq);
                }
-            else rslt = (int)ErrorCodes.ResourceError;
+            else rslt = (int)ErrorCodes.LimitReached;
             }
-         else rslt = (int)ErrorCodes.WrongServerVersion;
+         else rslt = (int)ErrorCodes.Unsupported;
          return(rslt);
          }
 #endregion
@@ -1198,7 +1198,7 @@ namespace TradeClient
          String symname;
          BinaryBuffer mb = new BinaryBuffer(msg.Data, msg.DataLen);
          CandleData[] vals;
-         int numvals = (int)ErrorCodes.BadResponse;
+         int numvals = (int)ErrorCodes.BrokenResponse;
          int indx;
          int period = 0;
 
@@ -1211,7 +1211,7 @@ namespace TradeClient
             numvals = (int)mb.ReadInt32();
             // Each candle time takes 8 bytes, so a count needing more than the remaining data is
             // rejected.
-            if(mb.Remaining() < ((long)numvals * 8)) numvals = (int)ErrorCodes.BadResponse;
+            if(mb.Remaining() < ((long)numvals * 8)) numvals = (int)ErrorCodes.BrokenResponse;
             }
          if(numvals < 0)
             {
@@ -1252,7 +1252,7 @@ namespace TradeClient
 
          if((int)Ctrl.CurrentCommVer >= 4000)
             {
-            rslt = (int)ErrorCodes.BadResponse;
+            rslt = (int)ErrorCodes.BrokenResponse;
             mbuf.AddString(sym);
             int seq = NextSeqNum();
             if(seq >= 0)
@@ -1264,9 +1264,9 @@ namespace TradeClient
                else
                   Ctrl.PrepareLiveCandles(sym);
                }
-            else rslt = (int)ErrorCodes.ResourceError;
+            else rslt = (int)ErrorCodes.LimitReached;
             }
-         else rslt = (int)ErrorCodes.WrongServerVersion;
+         else rslt = (int)ErrorCodes.Unsupported;
          return(rslt);
          }
 
@@ -1277,7 +1277,7 @@ namespace TradeClient
          Object rslt = msg.Processed;
          if(rslt == null)
             {
-            res.Code = (long)ErrorCodes.BadData;
+            res.Code = (long)ErrorCodes.HuffmanValues;
             res.Message = "Bad Server Response";
             rslt = res;
             }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Net.Sockets;
 
-using DataQueue;
+using static TradeClient.DataQueue;
 
 namespace TradeClient
 {

@@ -99,6 +99,16 @@ namespace TradeClient
 		private const int HeadSize = 16;
 
 		/// <summary>
+		/// Client id of messages for every client; AddClient never hands it out.
+		/// </summary>
+		public const UInt16 ALL_CLIENTS = 0;
+
+		/// <summary>
+		/// Sequence byte of messages that answer no request.
+		/// </summary>
+		public const byte NO_SEQUENCE = 255;
+
+		/// <summary>
 		/// What this message corresponds to.
 		/// </summary>
 		public MsgID Identity;

@@ -131,7 +131,7 @@ namespace TradeClient
             data.AddInt32((UInt32)Utility.NumberToInt(AskPrice));
 
             // The field order must match the reader. GroupID is only appended for V4000 or later.
-            if (ver >= CommsVersion.V4000)
+            if (ver >= CommsVersion.Version_4_0)
             {
                 if (GroupID == null)
                 {
