@@ -3,7 +3,6 @@ using Xunit;
 
 namespace MivaVel.Tests
 {
-    [Collection("MainWin")]
     public class StartTests
     {
         [Fact]
