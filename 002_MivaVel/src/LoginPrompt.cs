@@ -110,10 +110,10 @@ namespace MivaVel
 
 		private void CheckCredentials()
 		{
-			String cstr = "https://auth.example/code/login.php";
+			// Owner must be a MainWin, or this cast throws.
+			String cstr = ((MainWin)Owner).LoginAddress;
 			cstr = cstr + "?user=" + Uri.EscapeDataString(UserNameEntry.Text ?? "");
 			cstr = cstr + "&pass=" + Uri.EscapeDataString(PasswordEntry.Text ?? "");
-			// Owner must be a MainWin, or this cast throws.
 			cstr = cstr + "&ver=" + ((MainWin)Owner).AppVersion.ToString();
 			// Forces TLS 1.2 for the whole process, not just this request.
 			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -150,6 +150,8 @@ namespace MivaVel
 					req.ResCode = -2;
 					req.Response = ex.ToString();
 				}
+				// An unclosed response keeps its connection, and the host allows only two.
+				wrp.Close();
 				// An empty body leaves ResCode at 0, so the timer never reports anything and the
 				// controls stay disabled.
 				if (buf != null && tot > 0)
@@ -184,7 +186,7 @@ namespace MivaVel
 		/// </summary>
 		internal static RequestState VerifyUser(MainWin main, String user, String code)
 		{
-			String cstr = "https://auth.example/code/login.php";
+			String cstr = main.LoginAddress;
 			cstr = cstr + "?user=" + Uri.EscapeDataString(user ?? "");
 			cstr = cstr + "&code=" + Uri.EscapeDataString(code ?? "");
 			cstr = cstr + "&ver=" + main.AppVersion.ToString();
@@ -221,6 +223,8 @@ namespace MivaVel
 					req.ResCode = -2;
 					req.Response = ex.ToString();
 				}
+				// An unclosed response keeps its connection, and the host allows only two.
+				wrp.Close();
 				if (buf != null && tot > 0)
 				{
 					req.ResCode = 1;

@@ -29,6 +29,7 @@ namespace MivaVel
 
         private readonly List<ServerDefinition> ServerList;
 
+        internal string LoginAddress;
         private string CurrentUser;
         private string UserCheckCode;
         private LoginPrompt.RequestState UserCheckState;
@@ -255,6 +256,7 @@ namespace MivaVel
                 this.TradingCtrl.StartPosition = FormStartPosition.CenterScreen;
             }
 
+            this.LoginAddress = this.MainConfig.GetString("OPTIONS", "LoginAddress", "https://auth.example/code/login.php");
             this.UserSettings.ReadSettings(this.MainConfig);
             this.UserAccount.ReadSettings(this.MainConfig);
             this.UserSettings.UpdateSymbols(null, this.SymbolSelect);
