@@ -315,9 +315,8 @@ namespace MivaVel
                 GlobalTakeProfitValue = 0;
             }
             CurrentEquity = UserAccount.CurrentDeposit + TotOpenDepProfit;
-            // Margin here is equity minus open quantity divided by leverage; the division is
-            // integer division when Leverage is an integer type.
-            CurrentMargin = CurrentEquity - (OpenQuantity / UserAccount.Leverage);
+            // Margin here is equity minus open quantity divided by leverage.
+            CurrentMargin = CurrentEquity - (OpenQuantity / (double)UserAccount.Leverage);
         }
 
 
@@ -465,10 +464,8 @@ namespace MivaVel
             // average of open and close spread.
             if (ord.ClosePrice == 0.0)
             {
-                // The deposit profit is taken before UpdateProfit refreshes the order with the
-                // current tick.
-                double sideprofit = ord.CalcAccountProfit(UserAccount.DepositDecDigits);
                 ord.UpdateProfit(CurTick);
+                double sideprofit = ord.CalcAccountProfit(UserAccount.DepositDecDigits);
                 if (ord.ForBuy)
                 {
                     BuyCount++;
