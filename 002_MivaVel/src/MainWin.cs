@@ -1812,8 +1812,8 @@ namespace MivaVel
 
         private void CheckAutoOpen(CandleData curcan)
         {
-            // Auto open runs only while the simulation is running and both direction bits are set.
-            if(this.RunningState == CandlesInView && (this.OpenOrderDirection & 3) == 3)
+            // Auto open runs only while the simulation is running and a direction bit is set.
+            if(this.RunningState == CandlesInView && (this.OpenOrderDirection & 3) != 0)
             {
                 switch(this.OpenOrderMode)
                 {
