@@ -50,9 +50,7 @@ namespace MivaVel
 			CurrencyCombo.Items.Add("$ USD");
 			CurrencyCombo.Items.Add("€ EUR");
 			CurrencyCombo.Items.Add("¥ JPY");
-			// Selects the third item, so the combo shows a different currency from the one
-			// SetCurrency just stored.
-			CurrencyCombo.SelectedIndex = 2;
+			CurrencyCombo.SelectedIndex = 0;
 			MarginLimit = 0.05;
 			MarginCall = 0.02;
 		}

@@ -1,10 +1,11 @@
 using System;
 using System.IO;
+using ConfigLib;
 using Xunit;
 
 namespace MivaVel.Tests
 {
-    public class OrdersFileTests
+    public class AccountPopupTests
     {
         static string UseTempFolder()
         {
@@ -59,6 +60,32 @@ namespace MivaVel.Tests
             File.Delete(file);
             again.LoadOrders();
             Assert.Empty(again.OrdersList);
+        }
+            [Fact]
+        public void AccountSettingsAreReadWithTheirOrders()
+        {
+            string file = UseTempFolder();
+            string ini = Path.Combine(MainWin.ConfigDirectory, "test.ini");
+            File.WriteAllText(file, "RunAt,OrderID,Symbol,Quantity,Type,OpenAt,OpenPrice,CloseAt,ClosePrice,Profit,Spread\n"
+                + "2024-03-04 09:00:00,00010001,EURUSD,1000,Buy,2024-03-04 09:30:00,1.1,2024-03-04 10:00:00,1.2,9090.91,1.00\n");
+
+            // with nothing saved the account keeps its own defaults
+            var acc = new AccountPopup();
+            acc.ReadSettings(new ConfigurationData(ini));
+            Assert.Equal("\u00a3 GBP", acc.DepositCurrency);
+            Assert.Equal("\u00a3100000.00", acc.FormatForCurrency(acc.CurrentDeposit, true));
+            Assert.Single(acc.OrdersList);
+
+            var config = new ConfigurationData(ini);
+            config.SetString("ACCOUNT", "Currency", "\u00a5 JPY");
+            config.SetInt("ACCOUNT", "Leverage", 50);
+            acc.ReadSettings(config);
+            Assert.Equal("\u00a5 JPY", acc.DepositCurrency);
+            Assert.Equal(50, acc.Leverage);
+            Assert.Equal("1235", acc.FormatForCurrency(1234.56, false));
+            acc.SaveSettings(config);
+            Assert.Equal("\u00a5 JPY", config.GetString("ACCOUNT", "Currency", null));
+            File.Delete(file);
         }
     }
 }
