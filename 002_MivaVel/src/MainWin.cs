@@ -2445,6 +2445,7 @@ namespace MivaVel
             this.ClosedTradeList.Items.Clear();
 
             this.UserAccount.RunTime = DateTime.MinValue;
+            this.UserAccount.NumberOfRuns = 0;
             this.UserAccount.CurrentDeposit = this.UserAccount.StartDeposit;
 
             int i;
