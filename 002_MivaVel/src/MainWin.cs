@@ -1814,8 +1814,8 @@ namespace MivaVel
 
         private void CheckAutoOpen(CandleData curcan)
         {
-            // Auto open runs only while the simulation is running and both direction bits are set.
-            if(this.RunningState == CandlesInView && (this.OpenOrderDirection & 3) == 3)
+            // Auto open runs only while the simulation is running and a direction bit is set.
+            if(this.RunningState == CandlesInView && (this.OpenOrderDirection & 3) != 0)
             {
                 switch(this.OpenOrderMode)
                 {
@@ -2447,6 +2447,7 @@ namespace MivaVel
             this.ClosedTradeList.Items.Clear();
 
             this.UserAccount.RunTime = DateTime.MinValue;
+            this.UserAccount.NumberOfRuns = 0;
             this.UserAccount.CurrentDeposit = this.UserAccount.StartDeposit;
 
             int i;
