@@ -364,9 +364,6 @@ namespace MivaVel
             this.RunSpeeds[4] = this.MainConfig.GetInt("RUN", "Speed5", 60);
             this.InitialSpeed = this.MainConfig.GetInt("RUN", "DefSpeed", 1);
             this.AutoSlowDown = this.MainConfig.GetInt("RUN", "AutoSlow", 0);
-            // The saved default speed is read above and then overridden here, so every session
-            // starts at 1.
-            this.InitialSpeed = 1;
 
             this.SpeedButton1.Text = "x" + this.RunSpeeds[0].ToString();
             this.SpeedButton2.Text = "x" + this.RunSpeeds[1].ToString();
@@ -661,6 +658,7 @@ namespace MivaVel
         private void MenuToolsSettings_Click(object sender, EventArgs e)
         {
             this.UserSettings.DisplayDialog(this);
+            this.SymbolSelect.SelectedItem = this.UserSettings.SelectedSymbol;
         }
 
         private void MenuToolsAbout_Click(object sender, EventArgs e)
@@ -1224,6 +1222,13 @@ namespace MivaVel
             switch((int)keydat)
             {
                 default:
+                    // Trading keys act only while a run is going, as the trading controls do. Speed
+                    // keys also work between runs, where they pick the speed the next run starts at.
+                    if((this.RunningState == CandlesInView || (keydat >= Keys.D1 && keydat <= Keys.D5)) && this.HandleKeyPress(keydat))
+                    {
+                        return true;
+                    }
+
                     return base.ProcessCmdKey(ref msg, keydat);
             }
         }
@@ -1304,6 +1309,8 @@ namespace MivaVel
             {
                 this.ChangeRunningSpeed(this.RunningSpeed);
                 this.Enabled = true;
+                // Focus comes back from the trading panel, so the run's keys work again.
+                this.Focus();
             }
         }
 
@@ -1812,8 +1819,8 @@ namespace MivaVel
 
         private void CheckAutoOpen(CandleData curcan)
         {
-            // Auto open runs only while the simulation is running and both direction bits are set.
-            if(this.RunningState == CandlesInView && (this.OpenOrderDirection & 3) == 3)
+            // Auto open runs only while the simulation is running and a direction is armed.
+            if(this.RunningState == CandlesInView && (this.OpenOrderDirection & 3) != 0)
             {
                 switch(this.OpenOrderMode)
                 {
@@ -2611,8 +2618,9 @@ namespace MivaVel
         {
             e.DrawDefault = true;
 
-            // Odd rows are shaded grey.
-            if((e.ItemIndex & 1) != 0)
+            // Odd rows are shaded grey. The colour is set only once, since setting it asks for
+            // another paint.
+            if((e.ItemIndex & 1) != 0 && e.Item.BackColor != Color.LightGray)
             {
                 e.Item.BackColor = Color.LightGray;
                 e.Item.UseItemStyleForSubItems = true;
@@ -2623,7 +2631,7 @@ namespace MivaVel
         {
             e.DrawDefault = true;
 
-            if((e.ItemIndex & 1) != 0)
+            if((e.ItemIndex & 1) != 0 && e.Item.BackColor != Color.LightGray)
             {
                 e.Item.BackColor = Color.LightGray;
                 e.Item.UseItemStyleForSubItems = true;
@@ -2634,7 +2642,7 @@ namespace MivaVel
         {
             e.DrawDefault = true;
 
-            if((e.ItemIndex & 1) != 0)
+            if((e.ItemIndex & 1) != 0 && e.Item.BackColor != Color.LightGray)
             {
                 e.Item.BackColor = Color.LightGray;
                 e.Item.UseItemStyleForSubItems = true;

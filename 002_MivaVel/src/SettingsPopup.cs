@@ -118,7 +118,7 @@ namespace MivaVel
         internal void ReadSettings(ConfigLib.ConfigurationData config)
         {
             ServerAddr = config.GetString("OPTIONS", "Server", "price.marketfeed.example");
-            SelectedSymbol = config.GetString("OPTIONS", "Symbol", null);
+            SelectedSymbol = config.GetString("OPTIONS", "Symbol", "Random Ticks");
             
             try 
             {
@@ -141,8 +141,6 @@ namespace MivaVel
             OneOrderPerCandle = config.GetBool("OPTIONS", "OneOrderPerCandle", false);
 
             CandleSize = 300;
-            StartTime = TimeSpan.Parse("09:00");
-            EndTime = TimeSpan.Parse("17:00");
             UsingRandomTime = true;
             ThresholdForOpen = -999999;
             ThresholdForClose = -999999;
@@ -405,7 +403,6 @@ namespace MivaVel
             // 
             // StartTimeSelect
             // 
-            this.StartTimeSelect.Enabled = false;
             this.StartTimeSelect.Format = System.Windows.Forms.DateTimePickerFormat.Time;
             this.StartTimeSelect.Location = new System.Drawing.Point(109, 54);
             this.StartTimeSelect.Name = "StartTimeSelect";
@@ -424,7 +421,6 @@ namespace MivaVel
             // 
             // EndTimeSelect
             // 
-            this.EndTimeSelect.Enabled = false;
             this.EndTimeSelect.Format = System.Windows.Forms.DateTimePickerFormat.Time;
             this.EndTimeSelect.Location = new System.Drawing.Point(237, 53);
             this.EndTimeSelect.Name = "EndTimeSelect";
