@@ -2502,8 +2502,6 @@ namespace MivaVel
 
             if(idx >= 0)
             {
-                this.OpenTradeList.BeginUpdate();
-
                 ListViewItem curow = this.OpenTradeList.Items[idx];
 
                 // A new row has only its identity, so all columns are added. Later calls update
@@ -2543,8 +2541,6 @@ namespace MivaVel
                     curow.SubItems[12].Text = order.CurrProfit.ToString("F1");
                     curow.SubItems[13].Text = this.UserAccount.FormatForCurrency(order.CalcAccountProfit(this.UserAccount.DepositDecDigits), false);
                 }
-
-                this.OpenTradeList.EndUpdate();
             }
         }
 
@@ -2563,8 +2559,6 @@ namespace MivaVel
             {
                 tformat = "yyyy-MM-dd HH:mm:ss";
             }
-
-            this.ClosedTradeList.BeginUpdate();
 
             curow.SubItems.Add(order.OpenTime.ToString(tformat));
 
@@ -2596,7 +2590,6 @@ namespace MivaVel
             curow.SubItems.Add(order.Comment);
 
             this.ClosedTradeList.EnsureVisible(this.ClosedTradeList.Items.Count - 1);
-            this.ClosedTradeList.EndUpdate();
         }
 
         private void OpenTradeList_DrawColumnHeader(object sender, DrawListViewColumnHeaderEventArgs e)
