@@ -1297,10 +1297,11 @@ namespace MivaVel
         {
             if(dopause)
             {
-                // Pausing drops to the slowest speed only once the run has started.
+                // The pause button is pressed only once the run has started; resuming presses the
+                // button of the speed the run had.
                 if(this.RunningState >= 100)
                 {
-                    this.ChangeRunningSpeed(this.RunSpeeds[0]);
+                    this.SpeedButton0.Checked = true;
                 }
 
                 this.Enabled = false;

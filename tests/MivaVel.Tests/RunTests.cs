@@ -172,12 +172,17 @@ namespace MivaVel.Tests
                 Advance(win, () => false, 3);
                 Assert.Equal(was, Get<int>(win, "RunningCurrentTime"));
 
+                Get<RadioButton>(win, "SpeedButton3").Checked = true;
                 Form panel = Get<Form>(win, "TradingCtrl");
                 Get<ComboBox>(panel, "StopLossCombo").Text = "-50";
                 Assert.False(win.Enabled);
                 Assert.False(Get<Button>(panel, "BuyButton").Enabled);
+                was = Get<int>(win, "RunningCurrentTime");
+                Advance(win, () => false, 3);
+                Assert.Equal(was, Get<int>(win, "RunningCurrentTime"));
                 Panel(win, "ApplyChanges_Click");
                 Assert.True(win.Enabled);
+                Assert.True(Get<RadioButton>(win, "SpeedButton3").Checked);
 
                 Panel(win, "BuyButton_Click");
                 Advance(win, () => false, 1);
