@@ -366,9 +366,6 @@ namespace MivaVel
             this.RunSpeeds[4] = this.MainConfig.GetInt("RUN", "Speed5", 60);
             this.InitialSpeed = this.MainConfig.GetInt("RUN", "DefSpeed", 1);
             this.AutoSlowDown = this.MainConfig.GetInt("RUN", "AutoSlow", 0);
-            // The saved default speed is read above and then overridden here, so every session
-            // starts at 1.
-            this.InitialSpeed = 1;
 
             this.SpeedButton1.Text = "x" + this.RunSpeeds[0].ToString();
             this.SpeedButton2.Text = "x" + this.RunSpeeds[1].ToString();
@@ -663,6 +660,7 @@ namespace MivaVel
         private void MenuToolsSettings_Click(object sender, EventArgs e)
         {
             this.UserSettings.DisplayDialog(this);
+            this.SymbolSelect.SelectedItem = this.UserSettings.SelectedSymbol;
         }
 
         private void MenuToolsAbout_Click(object sender, EventArgs e)
@@ -1226,6 +1224,13 @@ namespace MivaVel
             switch((int)keydat)
             {
                 default:
+                    // Trading keys act only while a run is going, as the trading controls do. Speed
+                    // keys also work between runs, where they pick the speed the next run starts at.
+                    if((this.RunningState == CandlesInView || (keydat >= Keys.D1 && keydat <= Keys.D5)) && this.HandleKeyPress(keydat))
+                    {
+                        return true;
+                    }
+
                     return base.ProcessCmdKey(ref msg, keydat);
             }
         }
@@ -1294,10 +1299,11 @@ namespace MivaVel
         {
             if(dopause)
             {
-                // Pausing drops to the slowest speed only once the run has started.
+                // The pause button is pressed only once the run has started; resuming presses the
+                // button of the speed the run had.
                 if(this.RunningState >= 100)
                 {
-                    this.ChangeRunningSpeed(this.RunSpeeds[0]);
+                    this.SpeedButton0.Checked = true;
                 }
 
                 this.Enabled = false;
@@ -1306,6 +1312,8 @@ namespace MivaVel
             {
                 this.ChangeRunningSpeed(this.RunningSpeed);
                 this.Enabled = true;
+                // Focus comes back from the trading panel, so the run's keys work again.
+                this.Focus();
             }
         }
 
@@ -2498,8 +2506,6 @@ namespace MivaVel
 
             if(idx >= 0)
             {
-                this.OpenTradeList.BeginUpdate();
-
                 ListViewItem curow = this.OpenTradeList.Items[idx];
 
                 // A new row has only its identity, so all columns are added. Later calls update
@@ -2539,8 +2545,6 @@ namespace MivaVel
                     curow.SubItems[12].Text = order.CurrProfit.ToString("F1");
                     curow.SubItems[13].Text = this.UserAccount.FormatForCurrency(order.CalcAccountProfit(this.UserAccount.DepositDecDigits), false);
                 }
-
-                this.OpenTradeList.EndUpdate();
             }
         }
 
@@ -2559,8 +2563,6 @@ namespace MivaVel
             {
                 tformat = "yyyy-MM-dd HH:mm:ss";
             }
-
-            this.ClosedTradeList.BeginUpdate();
 
             curow.SubItems.Add(order.OpenTime.ToString(tformat));
 
@@ -2592,7 +2594,6 @@ namespace MivaVel
             curow.SubItems.Add(order.Comment);
 
             this.ClosedTradeList.EnsureVisible(this.ClosedTradeList.Items.Count - 1);
-            this.ClosedTradeList.EndUpdate();
         }
 
         private void OpenTradeList_DrawColumnHeader(object sender, DrawListViewColumnHeaderEventArgs e)
@@ -2614,8 +2615,9 @@ namespace MivaVel
         {
             e.DrawDefault = true;
 
-            // Odd rows are shaded grey.
-            if((e.ItemIndex & 1) != 0)
+            // Odd rows are shaded grey. The colour is set only once, since setting it asks for
+            // another paint.
+            if((e.ItemIndex & 1) != 0 && e.Item.BackColor != Color.LightGray)
             {
                 e.Item.BackColor = Color.LightGray;
                 e.Item.UseItemStyleForSubItems = true;
@@ -2626,7 +2628,7 @@ namespace MivaVel
         {
             e.DrawDefault = true;
 
-            if((e.ItemIndex & 1) != 0)
+            if((e.ItemIndex & 1) != 0 && e.Item.BackColor != Color.LightGray)
             {
                 e.Item.BackColor = Color.LightGray;
                 e.Item.UseItemStyleForSubItems = true;
@@ -2637,7 +2639,7 @@ namespace MivaVel
         {
             e.DrawDefault = true;
 
-            if((e.ItemIndex & 1) != 0)
+            if((e.ItemIndex & 1) != 0 && e.Item.BackColor != Color.LightGray)
             {
                 e.Item.BackColor = Color.LightGray;
                 e.Item.UseItemStyleForSubItems = true;
