@@ -146,7 +146,6 @@ namespace MivaVel
             UsingRandomTime = true;
             ThresholdForOpen = -999999;
             ThresholdForClose = -999999;
-            ServerAddr = "price.marketfeed.example";
         }
 
         internal void WriteSettings(ConfigLib.ConfigurationData config)
@@ -327,22 +326,18 @@ namespace MivaVel
             // ServerText
             // 
             this.ServerText.AutoSize = true;
-            this.ServerText.Enabled = false;
             this.ServerText.Location = new System.Drawing.Point(12, 137);
             this.ServerText.Name = "ServerText";
             this.ServerText.Size = new System.Drawing.Size(38, 13);
             this.ServerText.TabIndex = 25;
             this.ServerText.Text = "Server";
-            this.ServerText.Visible = false;
             // 
             // ServerAddrBox
             // 
-            this.ServerAddrBox.Enabled = false;
             this.ServerAddrBox.Location = new System.Drawing.Point(109, 134);
             this.ServerAddrBox.Name = "ServerAddrBox";
             this.ServerAddrBox.Size = new System.Drawing.Size(166, 20);
             this.ServerAddrBox.TabIndex = 24;
-            this.ServerAddrBox.Visible = false;
             // 
             // SizeSelect
             // 

@@ -1,0 +1,146 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using TradeClient;
+using Xunit;
+
+namespace MivaVel.Tests
+{
+    /// <summary>
+    /// The TradeClient library against the price-server stand-in on a free loopback port.
+    /// </summary>
+    public class PriceServerTests
+    {
+        internal static string MakeData(int days)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mivavel-prices-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "symbols.csv"), "# test symbols\nEURUSD,EURUSD,Forex,5,FX,1.085\nXAUUSD,XAUUSD,Bullion,0.01,Metals,2350\nBTCUSD,BTCUSD,Crypto,2,Crypto,64000\n");
+            PriceServer.PriceServer.MakeData(dir, DateTime.UtcNow.AddDays(-days), DateTime.UtcNow.AddHours(1));
+            return dir;
+        }
+
+        internal static ClientComm Connect(int port, out ClientCtrl ctrl)
+        {
+            ctrl = new ClientCtrl((msg, level) => { }, "MivaVel.Tests");
+            ClientComm comm = ctrl.AddClient();
+            ctrl.Connect("127.0.0.1", port);
+            Assert.Equal(ClientComm.ResponseType.ServerConnect, Wait(comm, -1, 5000).Type);
+            return comm;
+        }
+
+        private static ClientComm.ResponseInfo Wait(ClientComm comm, int seq, int millis)
+        {
+            Assert.True(seq != -5);
+            return comm.WaitResponse(millis, seq);
+        }
+
+        private static ClientComm.ReturnedTicksInfo Ticks(ClientComm comm, string sym, DateTime from, DateTime to, ClientComm.RequestFlags flags, int max)
+        {
+            ClientComm.ResponseInfo resp = Wait(comm, comm.ReadTickValues(sym, from, to, flags, max, false), 5000);
+            Assert.Equal(ClientComm.ResponseType.TickValues, resp.Type);
+            return (ClientComm.ReturnedTicksInfo)resp.Item;
+        }
+
+        [Fact]
+        public void ConnectsKeepsAliveAndReconnectsAfterServerRestart()
+        {
+            string dir = MakeData(1);
+            var server = new PriceServer.PriceServer(dir);
+            int port = server.Start(0);
+            ClientCtrl ctrl;
+            ClientComm comm = Connect(port, out ctrl);
+            try
+            {
+                Assert.Equal(CommsVersion.Version_4_1, ctrl.CurrentCommVer);
+
+                // Past the 10 s timeout the link stands, held by keep-alives.
+                Thread.Sleep(11000);
+                Assert.True(comm.IsConnectionValid());
+
+                server.Stop();
+                server = new PriceServer.PriceServer(dir);
+                server.Start(port);
+                Assert.Equal(ClientComm.ResponseType.ServerConnect, Wait(comm, -1, 30000).Type);
+                Assert.True(comm.IsConnectionValid());
+            }
+            finally
+            {
+                ctrl.Stop();
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void SymbolStatesActivePricesAndTicksPlainAndPacked()
+        {
+            string dir = MakeData(1);
+            var server = new PriceServer.PriceServer(dir);
+            ClientCtrl ctrl;
+            ClientComm comm = Connect(server.Start(0), out ctrl);
+            try
+            {
+                string[] lines = File.ReadAllLines(Path.Combine(dir, "ticks", "XAUUSD.csv"));
+                Func<int, DateTime> time = i => DateTime.ParseExact(lines[i].Split(',')[0], "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+
+                ClientComm.ResponseInfo resp = Wait(comm, comm.GetSymbolStates(), 5000);
+                Assert.Equal(ClientComm.ResponseType.SymbolStates, resp.Type);
+                SymbolData[] syms = (SymbolData[])resp.Item;
+                Assert.Equal(new[] { "EURUSD", "XAUUSD", "BTCUSD" }, Array.ConvertAll(syms, s => s.FullName));
+                Assert.Equal(SymbolData.Categories.Bullion, syms[1].Category);
+                Assert.Equal(2, syms[1].Precision);
+                Assert.Equal("Metals", syms[1].GroupID);
+                Assert.True(syms[1].Active);
+                // The last tick up to now (ticks come at most 12 s apart; the data runs on past now).
+                Assert.InRange(syms[1].TimeStamp, DateTime.UtcNow.AddSeconds(-15), DateTime.UtcNow);
+                int now = Array.FindIndex(lines, l => l.StartsWith(syms[1].TimeStamp.ToString("yyyy-MM-dd HH:mm:ss.fff")));
+                Assert.Equal(double.Parse(lines[now].Split(',')[1], CultureInfo.InvariantCulture), syms[1].BidPrice);
+
+                resp = Wait(comm, comm.ReadActiveSymbolPrices(), 5000);
+                Assert.Equal(ClientComm.ResponseType.SymbolPrices, resp.Type);
+                ClientComm.PriceDataRow[] prices = (ClientComm.PriceDataRow[])resp.Item;
+                Assert.Equal("XAUUSD", prices[1].Symbol);
+                Assert.Equal(100, prices[1].PipFactor);
+                Assert.Equal(syms[1].AskPrice, prices[1].AskPrice);
+
+                // First and last ticks.
+                ClientComm.ReturnedTicksInfo ticks = Ticks(comm, "XAUUSD", DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.FirstOne, 1);
+                Assert.Equal(1, ticks.Vals.Length);
+                Assert.Equal(time(0), ticks.Vals[0].TimeStamp);
+                ticks = Ticks(comm, "XAUUSD", DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.LastOne, 1);
+                Assert.InRange(ticks.Vals[0].TimeStamp, time(now), DateTime.UtcNow);
+
+                // Bounds are left out without IncludeFirst and IncludeLast; a small answer is plain.
+                ticks = Ticks(comm, "XAUUSD", time(10), time(20), ClientComm.RequestFlags.None, 100);
+                Assert.Equal(9, ticks.Vals.Length);
+                Assert.Equal(time(11), ticks.Vals[0].TimeStamp);
+                ticks = Ticks(comm, "XAUUSD", time(10), time(20), ClientComm.RequestFlags.Inclusive, 5);
+                Assert.Equal(new[] { 5, 11 }, new[] { ticks.Vals.Length, ticks.TotCount });
+                Assert.Equal(time(14), ticks.Vals[4].TimeStamp);
+
+                // A large answer comes packed and decodes to the file's ticks.
+                ticks = Ticks(comm, "XAUUSD", time(100), time(2100), ClientComm.RequestFlags.Inclusive, 100000);
+                Assert.Equal(2001, ticks.Vals.Length);
+                for (int i = 0; i < 2001; i += 250)
+                {
+                    string[] cols = lines[100 + i].Split(',');
+                    Assert.Equal(time(100 + i), ticks.Vals[i].TimeStamp);
+                    Assert.Equal(double.Parse(cols[1], CultureInfo.InvariantCulture), ticks.Vals[i].BidPrice);
+                    Assert.Equal(double.Parse(cols[2], CultureInfo.InvariantCulture), ticks.Vals[i].AskPrice);
+                    Assert.Equal("XAUUSD", ticks.Vals[i].Symbol);
+                }
+
+                // A symbol not served gets an error code.
+                resp = Wait(comm, comm.ReadTickValues("NOSUCH", DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.FirstOne, 1, false), 5000);
+                Assert.Equal(ClientComm.ResponseType.ResultCode, resp.Type);
+                Assert.Equal(ErrorCodes.Invalid, ((ClientComm.ResultMessage)resp.Item).Error());
+            }
+            finally
+            {
+                ctrl.Stop();
+                server.Stop();
+            }
+        }
+    }
+}
