@@ -770,6 +770,7 @@ namespace MivaVel
                     // state 5 runs, so generation starts from empty lists.
                     this.CandleList.Clear();
                     this.TickList.Clear();
+                    this.LastTicksRead = -1;
                     this.FirstCandle = CandlesInView;
 
                     break;
@@ -2747,6 +2748,7 @@ namespace MivaVel
                     else
                     {
                         this.LogMessage("Error Getting Ticks: " + msg.Message);
+                        this.LastTicksRead = 0;
                     }
                 }
             }
@@ -2761,11 +2763,11 @@ namespace MivaVel
         /// <summary>
         /// Requests, one at a time, the symbol's first tick and then its last tick, so TickList[0]
         /// and TickList[1] hold the available data range. Returns true while a request is
-        /// outstanding.
+        /// outstanding; an answer without a tick (LastTicksRead 0) stops the requests.
         /// </summary>
         private bool GetTickLimits()
         {
-            if(this.ReqTicks < 0)
+            if(this.ReqTicks < 0 && this.LastTicksRead != 0)
             {
                 if(this.TickList.Count == 0)
                 {
@@ -2796,7 +2798,7 @@ namespace MivaVel
 
                 bool before = true;
 
-                if(centred && this.RunningCandleTime - this.ReadTicksFrom > this.ReadTicksTo - this.RunningCandleTime)
+                if(centred && this.RunningCandleTime - this.ReadTicksFrom > this.ReadTicksTo - this.RunningCandleTime && this.ReadTicksTo < this.TickList[this.TickList.Count - 1].TimeStamp)
                 {
                     before = false;
                 }

@@ -250,11 +250,11 @@ namespace PriceServer
             {
                 if (!allowzero && (ticks[i].BidPrice == 0 || ticks[i].AskPrice == 0))
                     continue;
+                if (rows.Count == maxcount && (to.Ticks == 0 || lastone))
+                    break;
                 total++;
                 if (rows.Count < maxcount)
                     rows.Add(ticks[i]);
-                else if (to.Ticks == 0 || lastone)
-                    break;
             }
             if (lastone)
                 rows.Reverse();

@@ -12,7 +12,7 @@ namespace MivaVel.Tests
     /// </summary>
     public class PriceServerTests
     {
-        internal static string MakeData(int days)
+        internal static string MakeData(double days)
         {
             string dir = Path.Combine(Path.GetTempPath(), "mivavel-prices-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -106,7 +106,7 @@ namespace MivaVel.Tests
 
                 // First and last ticks.
                 ClientComm.ReturnedTicksInfo ticks = Ticks(comm, "XAUUSD", DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.FirstOne, 1);
-                Assert.Equal(1, ticks.Vals.Length);
+                Assert.Equal(new[] { 1, 1 }, new[] { ticks.Vals.Length, ticks.TotCount });
                 Assert.Equal(time(0), ticks.Vals[0].TimeStamp);
                 ticks = Ticks(comm, "XAUUSD", DateTime.MinValue, DateTime.MaxValue, ClientComm.RequestFlags.LastOne, 1);
                 Assert.InRange(ticks.Vals[0].TimeStamp, time(now), DateTime.UtcNow);
