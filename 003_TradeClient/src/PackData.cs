@@ -56,7 +56,8 @@ namespace TradeClient
 			data.Append(24, ticks.Length);
 			for (loop = 0; loop < ticks.Length; loop++)
 			{
-				if (ticks[loop] < codesize)
+				// A step of 0 shares code 0 with the escape, so it is written out in full as well.
+				if (ticks[loop] > 0 && ticks[loop] < codesize)
 				{
 					huff.WriteCode(codemap[ticks[loop]], data);
 				}

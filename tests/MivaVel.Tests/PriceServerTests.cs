@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -76,12 +77,15 @@ namespace MivaVel.Tests
         public void SymbolStatesActivePricesAndTicksPlainAndPacked()
         {
             string dir = MakeData(1);
+            // Two ticks at the same time, as real data has.
+            var lines = new List<string>(File.ReadAllLines(Path.Combine(dir, "ticks", "XAUUSD.csv")));
+            lines.Insert(150, lines[150]);
+            File.WriteAllLines(Path.Combine(dir, "ticks", "XAUUSD.csv"), lines);
             var server = new PriceServer.PriceServer(dir);
             ClientCtrl ctrl;
             ClientComm comm = Connect(server.Start(0), out ctrl);
             try
             {
-                string[] lines = File.ReadAllLines(Path.Combine(dir, "ticks", "XAUUSD.csv"));
                 Func<int, DateTime> time = i => DateTime.ParseExact(lines[i].Split(',')[0], "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 
                 ClientComm.ResponseInfo resp = Wait(comm, comm.GetSymbolStates(), 5000);
@@ -94,7 +98,7 @@ namespace MivaVel.Tests
                 Assert.True(syms[1].Active);
                 // The last tick up to now (ticks come at most 12 s apart; the data runs on past now).
                 Assert.InRange(syms[1].TimeStamp, DateTime.UtcNow.AddSeconds(-15), DateTime.UtcNow);
-                int now = Array.FindIndex(lines, l => l.StartsWith(syms[1].TimeStamp.ToString("yyyy-MM-dd HH:mm:ss.fff")));
+                int now = lines.FindIndex(l => l.StartsWith(syms[1].TimeStamp.ToString("yyyy-MM-dd HH:mm:ss.fff")));
                 Assert.Equal(double.Parse(lines[now].Split(',')[1], CultureInfo.InvariantCulture), syms[1].BidPrice);
 
                 resp = Wait(comm, comm.ReadActiveSymbolPrices(), 5000);
