@@ -326,7 +326,7 @@ namespace MivaVel
             // ServerText
             // 
             this.ServerText.AutoSize = true;
-            this.ServerText.Location = new System.Drawing.Point(12, 137);
+            this.ServerText.Location = new System.Drawing.Point(12, 112);
             this.ServerText.Name = "ServerText";
             this.ServerText.Size = new System.Drawing.Size(38, 13);
             this.ServerText.TabIndex = 25;
@@ -334,7 +334,7 @@ namespace MivaVel
             // 
             // ServerAddrBox
             // 
-            this.ServerAddrBox.Location = new System.Drawing.Point(109, 134);
+            this.ServerAddrBox.Location = new System.Drawing.Point(109, 107);
             this.ServerAddrBox.Name = "ServerAddrBox";
             this.ServerAddrBox.Size = new System.Drawing.Size(166, 20);
             this.ServerAddrBox.TabIndex = 24;

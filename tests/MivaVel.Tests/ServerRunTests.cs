@@ -94,6 +94,22 @@ namespace MivaVel.Tests
         }
 
         [Fact]
+        public void ServerSettingStandsWithItsDefault()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "[OPTIONS]\nServer=127.0.0.1\n");
+            using (var settings = new SettingsPopup())
+            {
+                settings.ReadSettings(new ConfigLib.ConfigurationData(path));
+                Assert.Equal("127.0.0.1", settings.ServerAddr);
+                File.WriteAllText(path, "");
+                settings.ReadSettings(new ConfigLib.ConfigurationData(path));
+                Assert.Equal("price.marketfeed.example", settings.ServerAddr);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
         public void SymbolsAreThoseOfTheChosenServerUpdatedInSevenDays()
         {
             var server = Server();
