@@ -46,6 +46,9 @@ namespace PriceServer
             Symbols = ReadSymbols(datadir, null);
             Ticks = new Dictionary<string, List<ClientComm.PriceDataRow>>();
             Links = new List<TcpClient>();
+            // Read every tick file now, so no answer waits on a file past the client's timeout.
+            foreach (var sym in Symbols)
+                GetTicks(sym.MappedName);
         }
 
         public static int Main(string[] args)
