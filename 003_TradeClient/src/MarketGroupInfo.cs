@@ -438,7 +438,7 @@ namespace TradeClient
                     }
                     else
                     {
-                        if (ntime < tp.FromTime || ntime >= tp.ToTime)
+                        if (ntime >= tp.FromTime || ntime < tp.ToTime)
                         {
                             active = (tp.Mode == '@' || tp.Mode == '$');
                         }
