@@ -1,8 +1,9 @@
 // A stand-in for the price-data server: it speaks the TradeClient protocol on loopback (port 11112
-// by default) and serves symbols and historic ticks from a data folder, using the library's own
-// message, buffer and packing code. The data folder holds symbols.csv (full name, mapped name,
-// category, precision or point size, market group, start price) and ticks/<mapped name>.csv (UTC
-// time, bid, ask). Usage: PriceServer.exe [--make-data] [port] [data folder]
+// by default) and serves symbols, historic ticks, candles and market groups from a data folder, and
+// sends the ticks as they fall due, using the library's own message, buffer, packing and candle
+// code. The data folder holds symbols.csv (full name, mapped name, category, precision or point
+// size, market group, start price), groups.txt (the market groups) and ticks/<mapped name>.csv
+// (UTC time, bid, ask). Usage: PriceServer.exe [--make-data] [port] [data folder]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,6 +31,14 @@ namespace PriceServer
         private List<TcpClient> Links;
 
         /// <summary>
+        /// Candle sizes kept for every symbol, in seconds.
+        /// </summary>
+        private static readonly int[] CandleSizes = { 60, 300, 900, 3600, 86400 };
+        private Dictionary<string, MarketGroupInfo> Groups;
+        private List<Link> Listeners;
+        private bool Running;
+
+        /// <summary>
         /// What one connection asked for: the version it speaks, its broadcasts and tick filter.
         /// </summary>
         private class Link
@@ -46,6 +55,8 @@ namespace PriceServer
             Symbols = ReadSymbols(datadir, null);
             Ticks = new Dictionary<string, List<ClientComm.PriceDataRow>>();
             Links = new List<TcpClient>();
+            Groups = ReadGroups(datadir, Symbols);
+            Listeners = new List<Link>();
         }
 
         public static int Main(string[] args)
@@ -79,6 +90,10 @@ namespace PriceServer
             var thread = new Thread(AcceptLinks);
             thread.IsBackground = true;
             thread.Start();
+            Running = true;
+            var pusher = new Thread(PushTicks);
+            pusher.IsBackground = true;
+            pusher.Start();
             return ((IPEndPoint)Listener.LocalEndpoint).Port;
         }
 
@@ -87,6 +102,7 @@ namespace PriceServer
         /// </summary>
         public void Stop()
         {
+            Running = false;
             Listener.Stop();
             lock (Links)
             {
@@ -118,6 +134,8 @@ namespace PriceServer
         {
             var link = new Link();
             link.Stream = client.GetStream();
+            lock (Listeners)
+                Listeners.Add(link);
             try
             {
                 byte[] head = new byte[16];
@@ -133,6 +151,8 @@ namespace PriceServer
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
+            lock (Listeners)
+                Listeners.Remove(link);
             lock (Links)
                 Links.Remove(client);
             client.Close();
@@ -170,6 +190,29 @@ namespace PriceServer
                     }
                     outbuf.AddInt32((uint)link.Version);
                     Send(link, NetMessage.MsgID.ClientInit, outbuf, NetMessage.ALL_CLIENTS, NetMessage.NO_SEQUENCE);
+
+                    // Then the market group of each symbol, and each group's time zone and hours.
+                    outbuf = new BinaryBuffer();
+                    outbuf.AddInt32((uint)Symbols.Count);
+                    foreach (var sym in Symbols)
+                    {
+                        outbuf.AddString(sym.MappedName);
+                        outbuf.AddString(sym.GroupID);
+                    }
+                    Send(link, NetMessage.MsgID.InitSymbolGroups, outbuf, NetMessage.ALL_CLIENTS, NetMessage.NO_SEQUENCE);
+                    foreach (var grp in Groups.Values)
+                    {
+                        outbuf = new BinaryBuffer();
+                        outbuf.AddString(grp.Identity);
+                        outbuf.AddString(grp.TimeZoneName);
+                        outbuf.AddInt16((ushort)grp.AdjustMins);
+                        outbuf.AddByte((byte)(grp.CanUseDST ? 1 : 0));
+                        // No serialized zone: the client finds the zone by its name.
+                        outbuf.AddString("");
+                        outbuf.AddString(grp.NormalTimes);
+                        outbuf.AddString(grp.SpecialTimes);
+                        Send(link, NetMessage.MsgID.NotifyMarketGroup, outbuf, NetMessage.ALL_CLIENTS, NetMessage.NO_SEQUENCE);
+                    }
                     break;
                 case NetMessage.MsgID.KeepAlive:
                     if (link.Version != CommsVersion.None)
@@ -208,6 +251,28 @@ namespace PriceServer
                     break;
                 case NetMessage.MsgID.ReadTickValues:
                     ReadTickValues(link, msg, inbuf, outbuf);
+                    break;
+                case NetMessage.MsgID.ReadCandleValues:
+                case NetMessage.MsgID.ReadCandleTimes:
+                    ReadCandles(link, msg, inbuf);
+                    break;
+                case NetMessage.MsgID.RequestLiveCandles:
+                    // The latest candle of each size.
+                    string symname = inbuf.ReadString();
+                    if (GetTicks(symname) == null)
+                    {
+                        SendResult(link, msg, ErrorCodes.Invalid, "Unknown symbol " + symname);
+                        break;
+                    }
+                    var latest = new List<ClientComm.CandleData>();
+                    foreach (int size in CandleSizes)
+                    {
+                        List<ClientComm.CandleData> candles = Candles(symname, size);
+                        if (candles.Count > 0)
+                            latest.Add(candles[candles.Count - 1]);
+                    }
+                    AddCandles(outbuf, symname, latest);
+                    Send(link, msg.Identity, outbuf, msg.ClientID, msg.ClientSeq);
                     break;
                 default:
                     SendResult(link, msg, ErrorCodes.NotImplemented, "Unknown message " + msg.Identity);
@@ -301,6 +366,179 @@ namespace PriceServer
             outbuf.AddString(symname);
             outbuf.AddInt32((uint)total);
             Send(link, msg.Identity, outbuf, msg.ClientID, msg.ClientSeq);
+        }
+
+        /// <summary>
+        /// Candles of one size (or with OnlyTimes their times), or the candle times of every size
+        /// in one answer each, picked by start time as ReadTickValues picks ticks.
+        /// </summary>
+        private void ReadCandles(Link link, NetMessage msg, BinaryBuffer inbuf)
+        {
+            string symname = inbuf.ReadString();
+            bool onlytimes = msg.Identity == NetMessage.MsgID.ReadCandleTimes;
+            int[] sizes = onlytimes ? CandleSizes : new[] { (int)inbuf.ReadInt32() };
+            DateTime from = inbuf.ReadDateTime();
+            DateTime to = inbuf.ReadDateTime();
+            int count = (int)inbuf.ReadInt32();
+            onlytimes |= (count & 0x01000000) != 0;
+            count &= 0x00FFFFFF;
+            bool lastone = to.Ticks != 0 && from > to;
+
+            if (GetTicks(symname) == null)
+            {
+                SendResult(link, msg, ErrorCodes.Invalid, "Unknown symbol " + symname);
+                return;
+            }
+            foreach (int size in sizes)
+            {
+                List<ClientComm.CandleData> candles = Candles(symname, size).FindAll(c => (lastone || c.Time >= from) && (to.Ticks == 0 || c.Time <= to));
+                if (count > 0 && candles.Count > count)
+                    candles = candles.GetRange(lastone ? candles.Count - count : 0, count);
+
+                var outbuf = new BinaryBuffer();
+                if (onlytimes)
+                {
+                    outbuf.AddString(symname);
+                    outbuf.AddInt32((uint)size);
+                    outbuf.AddInt32((uint)candles.Count);
+                    foreach (var candle in candles)
+                        outbuf.AddDateTime(candle.Time);
+                    Send(link, NetMessage.MsgID.ReadCandleTimes, outbuf, msg.ClientID, msg.ClientSeq);
+                }
+                else
+                {
+                    AddCandles(outbuf, symname, candles);
+                    Send(link, msg.Identity, outbuf, msg.ClientID, msg.ClientSeq);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The candles of one size from the symbol's ticks up to now, in its market group's time,
+        /// built as the library builds live candles.
+        /// </summary>
+        private List<ClientComm.CandleData> Candles(string mapped, int size)
+        {
+            List<ClientComm.PriceDataRow> ticks = GetTicks(mapped);
+            MarketGroupInfo grp = Groups[Symbols.Find(s => s.MappedName == mapped).GroupID];
+            var candles = new List<ClientComm.CandleData>();
+            var period = new CandlePeriod();
+            ClientComm.CandleData candle = null;
+            int end = FirstAfter(ticks, DateTime.UtcNow);
+
+            for (int i = 0; i < end; i++)
+            {
+                if (candle == null || ticks[i].TimeStamp >= candle.Time.AddSeconds(candle.Length))
+                {
+                    if (candle != null)
+                        candle.CalcEndAvgPrices();
+                    period.CalcPeriod(ticks[i].TimeStamp, grp, size);
+                    candle = new ClientComm.CandleData(period, candle);
+                    candle.Symbol = mapped;
+                    candle.Size = size;
+                    candles.Add(candle);
+                }
+                candle.Update(ticks[i].TimeStamp, ticks[i].AskPrice, ticks[i].BidPrice);
+            }
+            return candles;
+        }
+
+        /// <summary>
+        /// Candles in the form ClientCtrl.DecodeCandleMessage reads.
+        /// </summary>
+        private static void AddCandles(BinaryBuffer outbuf, string symname, List<ClientComm.CandleData> candles)
+        {
+            outbuf.AddInt32((uint)candles.Count);
+            outbuf.AddString(symname);
+            foreach (var candle in candles)
+            {
+                outbuf.AddDateTime(candle.Time);
+                outbuf.AddDateTime(candle.LastTick);
+                outbuf.AddInt16((ushort)candle.OffsetMins);
+                outbuf.AddInt32((uint)candle.Size);
+                outbuf.AddInt32((uint)candle.PrevCandleSecs);
+                outbuf.AddInt32((uint)candle.Length);
+                outbuf.AddInt32((uint)candle.TickCount);
+                foreach (double price in new[] { candle.EntryAsk, candle.OpenAsk, candle.CloseAsk, candle.HighAsk, candle.LowAsk, candle.AvgAsk,
+                                                 candle.EntryBid, candle.OpenBid, candle.CloseBid, candle.HighBid, candle.LowBid, candle.AvgBid })
+                    outbuf.AddInt32((uint)Utility.NumberToInt(price));
+            }
+        }
+
+        /// <summary>
+        /// Sends each tick as it falls due to the links whose broadcasts and tick filter take it
+        /// (an empty filter takes every symbol).
+        /// </summary>
+        private void PushTicks()
+        {
+            DateTime done = DateTime.UtcNow;
+            while (Running)
+            {
+                Thread.Sleep(200);
+                DateTime now = DateTime.UtcNow;
+                foreach (var sym in Symbols)
+                {
+                    List<Link> takers;
+                    lock (Listeners)
+                        takers = Listeners.FindAll(l => (l.Broadcasts & BroadcastTypes.SymbolTicks) != 0
+                                                        && (l.TickFilter == null || l.TickFilter.Length == 0 || Array.IndexOf(l.TickFilter, sym.MappedName) >= 0));
+                    if (takers.Count == 0)
+                        continue;
+                    List<ClientComm.PriceDataRow> ticks = GetTicks(sym.MappedName);
+                    for (int i = FirstAfter(ticks, done); i < FirstAfter(ticks, now); i++)
+                    {
+                        var tick = new ClientComm.TickPrice();
+                        tick.Symbol = sym.MappedName;
+                        tick.FullName = sym.FullName;
+                        tick.RcvdTime = now;
+                        tick.TickTime = ticks[i].TimeStamp;
+                        tick.Bid = ticks[i].BidPrice;
+                        tick.Ask = ticks[i].AskPrice;
+                        tick.Dealable = true;
+                        var outbuf = new BinaryBuffer();
+                        tick.PopulateBuffer(outbuf);
+                        foreach (var link in takers)
+                        {
+                            try
+                            {
+                                Send(link, NetMessage.MsgID.NotifySymbolTick, outbuf, NetMessage.ALL_CLIENTS, NetMessage.NO_SEQUENCE);
+                            }
+                            catch (IOException) { }
+                            catch (ObjectDisposedException) { }
+                        }
+                    }
+                }
+                done = now;
+            }
+        }
+
+        /// <summary>
+        /// Reads groups.txt (see its first lines); a symbol's group not found there keeps UTC and
+        /// no trading times.
+        /// </summary>
+        private static Dictionary<string, MarketGroupInfo> ReadGroups(string datadir, List<SymbolData> syms)
+        {
+            var groups = new Dictionary<string, MarketGroupInfo>();
+            string path = Path.Combine(datadir, "groups.txt");
+            foreach (string line in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
+            {
+                if (line.Trim().Length == 0 || line.StartsWith("#"))
+                    continue;
+                string[] cols = line.Split(';');
+                var grp = new MarketGroupInfo(cols[0].Trim());
+                grp.SetTimeZone(cols[1].Trim(), null, short.Parse(cols[2]), cols[3].Trim() == "1");
+                grp.SetActiveTimes(cols[4].Trim(), cols[5].Trim());
+                groups[grp.Identity] = grp;
+            }
+            foreach (var sym in syms)
+            {
+                if (!groups.ContainsKey(sym.GroupID))
+                {
+                    groups[sym.GroupID] = new MarketGroupInfo(sym.GroupID);
+                    groups[sym.GroupID].SetTimeZone("UTC", null, 0, false);
+                }
+            }
+            return groups;
         }
 
         private void SendResult(Link link, NetMessage msg, ErrorCodes code, string text)
