@@ -854,14 +854,13 @@ namespace TradeClient
                 {
                     ClientComm.CandleData candle = cand.Value;
                     DateTime endtime = candle.Time.AddSeconds(candle.Length);
-                    // A candle that has closed is rolled forward only one period per tick. A gap
-                    // wider than one period leaves the new candle still ending before the tick,
-                    // and in that case the tick is not applied.
+                    // A candle that has closed is followed by the candle holding the tick, so after
+                    // a gap wider than one period PrevCandleSecs shows the gap.
                     if (tick.TickTime >= endtime)
                     {
                         candle.CalcEndAvgPrices();
                         CandlePeriod candper = new CandlePeriod();
-                        candper.CalcPeriod(endtime, grp, candle.Size);
+                        candper.CalcPeriod(tick.TickTime, grp, candle.Size);
                         candle = new ClientComm.CandleData(candper, candle);
                         endtime = candle.Time.AddSeconds(candle.Length);
                         newcands.Add(candle);

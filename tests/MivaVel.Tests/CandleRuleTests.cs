@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using TradeClient;
 using Xunit;
 
@@ -40,6 +42,26 @@ namespace MivaVel.Tests
             c.CalcEndAvgPrices();
             Assert.Equal(1.2, c.AvgAsk, 9);
             Assert.Equal(1.1, c.AvgBid, 9);
+        }
+
+        [Fact]
+        public void LiveCandleAfterAGapIsTheCandleOfTheTick()
+        {
+            MarketGroupInfo grp = Group("UTC", 0, "");
+            var period = new CandlePeriod();
+            period.CalcPeriod(Ten, grp, 60);
+            var candles = new Dictionary<int, ClientComm.CandleData> { { 60, new ClientComm.CandleData(period, null) { Size = 60, CloseBid = 1.0 } } };
+            Type livetype = typeof(ClientCtrl).GetNestedType("LiveCandleData", BindingFlags.NonPublic);
+            object live = Activator.CreateInstance(livetype, true);
+            livetype.GetField("Candles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(live, candles);
+            var tick = new ClientComm.TickPrice { TickTime = Ten.AddMinutes(5).AddSeconds(10), Bid = 1.1, Ask = 1.2 };
+            typeof(ClientCtrl).GetMethod("UpdateLiveCandleTick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new ClientCtrl((m, l) => { }, "test"), new object[] { live, tick, grp });
+
+            Assert.Equal(Ten.AddMinutes(5), candles[60].Time);
+            Assert.Equal(-300, candles[60].PrevCandleSecs);
+            Assert.Equal(1, candles[60].TickCount);
+            Assert.Equal(1.0, candles[60].EntryBid);
+            Assert.Equal(1.1, candles[60].CloseBid);
         }
 
         [Fact]
