@@ -39,7 +39,7 @@ namespace LiveCandles
             }
             PriceFormat = "F" + state.Precision;
             foreach (MarketGroupInfo grp in comm.GetMarketGroups(null))
-                Console.WriteLine("Market group " + grp.Identity + ": " + grp.TimeZoneName + " " + grp.AdjustMins.ToString("+0;-0") + " min, open " + grp.NormalTimes + (grp.IsActiveAt(DateTime.UtcNow) ? ", open now" : ", closed now"));
+                Console.WriteLine("Market group " + grp.Identity + ": " + grp.TimeZoneName + " " + grp.AdjustMins.ToString("+0;-0") + " min, hours " + grp.NormalTimes + (grp.IsActiveAt(DateTime.UtcNow) ? ", open now" : ", closed now"));
             Console.WriteLine(sym + " is in market group " + state.GroupID);
 
             DateTime now = DateTime.UtcNow;
