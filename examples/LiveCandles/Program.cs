@@ -22,7 +22,7 @@ namespace LiveCandles
             var ctrl = new ClientCtrl((msg, level) => { if (level >= LogLevel.Severe) Console.WriteLine(msg); }, "LiveCandles");
             ClientComm comm = ctrl.AddClient();
             ctrl.Connect(addr, port);
-            if (comm.WaitResponse(10000, -1).Type != ClientComm.ResponseType.ServerConnect)
+            if (comm.WaitResponse(30000, -1).Type != ClientComm.ResponseType.ServerConnect)
             {
                 Console.WriteLine("No price server at " + addr + ":" + port);
                 return 1;
