@@ -9,8 +9,7 @@ namespace MivaVel.Tests
     {
         static string UseTempFolder()
         {
-            MainWin.ConfigDirectory = Path.Combine(Path.GetTempPath(), "mivavel-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(MainWin.ConfigDirectory);
+            MainWin.ConfigDirectory = WinHelper.NewDir();
             return MainWin.ConfigDirectory + "\\Orders.csv";
         }
 

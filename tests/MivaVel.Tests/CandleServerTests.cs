@@ -38,7 +38,7 @@ namespace MivaVel.Tests
 
         static void Run(Action<ClientComm> test)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "mivavel-candles-" + Guid.NewGuid().ToString("N"));
+            string dir = WinHelper.NewDir();
             Directory.CreateDirectory(Path.Combine(dir, "ticks"));
             File.WriteAllText(Path.Combine(dir, "symbols.csv"), "EURUSD,EURUSD,Forex,5,FX,1.085\nEUR2,EUR2,Forex,5,Crypto,1.085\n");
             File.WriteAllText(Path.Combine(dir, "groups.txt"), "# test groups\nFX;America/New_York;420;1;WEEK$0000-0000;20261225%0000-0000\n");

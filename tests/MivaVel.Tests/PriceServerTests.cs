@@ -15,8 +15,7 @@ namespace MivaVel.Tests
     {
         internal static string MakeData(double days)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "mivavel-prices-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = WinHelper.NewDir();
             File.WriteAllText(Path.Combine(dir, "symbols.csv"), "# test symbols\nEURUSD,EURUSD,Forex,5,FX,1.085\nXAUUSD,XAUUSD,Bullion,0.01,Metals,2350\nBTCUSD,BTCUSD,Crypto,2,Crypto,64000\n");
             PriceServer.PriceServer.MakeData(dir, DateTime.UtcNow.AddDays(-days), DateTime.UtcNow.AddHours(1));
             return dir;

@@ -15,33 +15,6 @@ namespace MivaVel.Tests
     {
         private const string OrdersHeader = "RunAt,OrderID,Symbol,Quantity,Type,OpenAt,OpenPrice,StopLoss,TakeProfit,CloseAt,ClosePrice,Profit,Spread";
 
-        // As WinHelper.Open, over a settings folder holding the given INI text and orders.
-        private static MainWin OpenIn(string dir, string ini = null, string orders = null)
-        {
-            var win = new MainWin();
-            MainWin.ConfigDirectory = dir;
-            Directory.CreateDirectory(dir);
-            if(ini != null)
-            {
-                File.WriteAllText(dir + "\\MivaVel.ini", ini);
-            }
-            if(orders != null)
-            {
-                File.WriteAllText(dir + "\\Orders.csv", orders);
-            }
-            bool shown = false;
-            win.Shown += (s, e) => { shown = true; Get<Timer>(win, "MainTimer").Stop(); };
-            win.Show();
-            for(int i = 0; i < 200 && !shown; i++)
-                Application.DoEvents();
-            return win;
-        }
-
-        private static string NewDir()
-        {
-            return Path.Combine(Path.GetTempPath(), "mivavel-" + Guid.NewGuid().ToString("N"));
-        }
-
         private static void Tick(MainWin win)
         {
             Call(win, "MainTimer_Tick", null, EventArgs.Empty);
@@ -207,7 +180,7 @@ namespace MivaVel.Tests
         [Fact]
         public void IniOpenAndCloseRulesOpenAnArmedBuyAndCloseItInTheRun()
         {
-            MainWin win = OpenIn(NewDir(), "[RUN]\nOpenWith=Sweeper:0:3\nCloseWith=CrossMovAvg:1\n");
+            MainWin win = Open(ini: "[RUN]\nOpenWith=Sweeper:0:3\nCloseWith=CrossMovAvg:1\n");
             try
             {
                 Set(win, "Rand", new Random(5));
@@ -237,7 +210,7 @@ namespace MivaVel.Tests
         public void NewAccountClearsOrdersThatWereReadBackAtStart()
         {
             string order = "2026-01-05 10:00:00,{0},EURUSD,10000,Buy,2026-01-05 09:10:00,1.1,0,0,2026-01-05 09:20:00,1.101,10.00,1.00";
-            MainWin win = OpenIn(NewDir(), null, OrdersHeader + "\n" + string.Format(order, "00010001") + "\n" + string.Format(order, "00010002") + "\n");
+            MainWin win = Open(orders: OrdersHeader + "\n" + string.Format(order, "00010001") + "\n" + string.Format(order, "00010002") + "\n");
             try
             {
                 Tick(win);
@@ -341,7 +314,7 @@ namespace MivaVel.Tests
         public void ClosingIsRefusedInARunAndOtherwiseWritesSettingsReadAtRestart()
         {
             string dir = NewDir();
-            MainWin win = OpenIn(dir);
+            MainWin win = Open(dir);
             try
             {
                 Set(win, "RunningState", 200);
@@ -358,7 +331,7 @@ namespace MivaVel.Tests
                 win.Close();
                 Assert.True(win.IsDisposed);
 
-                win = OpenIn(dir);
+                win = Open(dir);
                 Assert.Equal(MainWin.ModelTypes.Zen10, win.CurrentModel);
                 Assert.True(Get<RadioButton>(win, "SpeedButton3").Checked);
                 Assert.Contains("[TRADING_ZEN10]", File.ReadAllText(dir + "\\MivaVel.ini").ToUpper());

@@ -14,13 +14,27 @@ namespace MivaVel.Tests
     /// </summary>
     internal static class WinHelper
     {
-        internal static MainWin Open(bool stopTimer = true)
+        internal static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mivavel-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// Opens MainWin over a settings folder (a new one unless given) holding the INI text and
+        /// orders given, and stops its timer once it is shown.
+        /// </summary>
+        internal static MainWin Open(string dir = null, string ini = null, string orders = null)
         {
             var win = new MainWin();
-            MainWin.ConfigDirectory = Path.Combine(Path.GetTempPath(), "mivavel-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(MainWin.ConfigDirectory);
+            MainWin.ConfigDirectory = dir ?? NewDir();
+            if (ini != null)
+                File.WriteAllText(MainWin.ConfigDirectory + "\\MivaVel.ini", ini);
+            if (orders != null)
+                File.WriteAllText(MainWin.ConfigDirectory + "\\Orders.csv", orders);
             bool shown = false;
-            win.Shown += (s, e) => { shown = true; if (stopTimer) Get<Timer>(win, "MainTimer").Stop(); };
+            win.Shown += (s, e) => { shown = true; Get<Timer>(win, "MainTimer").Stop(); };
             win.Show();
             for (int i = 0; i < 200 && !shown; i++)
                 Application.DoEvents();
