@@ -7,7 +7,7 @@ namespace MivaVel.Tests
 {
     public class AggregateOrdersTests
     {
-        static ClientComm.PriceDataRow Tick(double bid, double ask)
+        internal static ClientComm.PriceDataRow Tick(double bid, double ask)
         {
             var row = new ClientComm.PriceDataRow();
             row.BidPrice = bid;

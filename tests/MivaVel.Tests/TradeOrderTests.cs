@@ -1,19 +1,12 @@
 using System;
 using TradeClient;
 using Xunit;
+using static MivaVel.Tests.AggregateOrdersTests;
 
 namespace MivaVel.Tests
 {
     public class TradeOrderTests
     {
-        static ClientComm.PriceDataRow Tick(double bid, double ask)
-        {
-            var row = new ClientComm.PriceDataRow();
-            row.BidPrice = bid;
-            row.AskPrice = ask;
-            return row;
-        }
-
         [Fact]
         public void ProfitAndSpreadForBuyAndSell()
         {
