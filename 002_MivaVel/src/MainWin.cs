@@ -883,6 +883,7 @@ namespace MivaVel
                     this.ClosedOrders = 0;
                     this.ClosedPpProfit = 0.0;
                     this.ClosedDepositProfit = 0.0;
+                    this.ClosedSpread = 0.0;
                     this.OrderTotals = new AggregateOrders(this.UserAccount, this.CurrentModel, this.TradingCtrl);
                     this.OrderTotals.OpenThresholdProfit = this.UserSettings.ThresholdForOpen;
                     this.OrderTotals.CloseThresholdProfit = this.UserSettings.ThresholdForClose;

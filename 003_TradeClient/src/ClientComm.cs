@@ -345,10 +345,10 @@ namespace TradeClient
          if(mb.Length() >= 4)
             {
             numvals = (int)mb.ReadInt32();
-            // 21 bytes is taken as the smallest size of one row, so a count larger than the
-            // remaining data can allow is rejected before allocating. For example 10 rows need at
-            // least 210 bytes left.
-            if(mb.Remaining() < ((long)numvals * 21)) numvals = (int)ErrorCodes.BrokenResponse;
+            // 16 bytes is the smallest size of one row (a one-letter name with its length byte,
+            // then 14 bytes), so a count larger than the remaining data can allow is rejected
+            // before allocating. For example 10 rows need at least 160 bytes left.
+            if(mb.Remaining() < ((long)numvals * 16)) numvals = (int)ErrorCodes.BrokenResponse;
             }
 
          // numvals is negative either from the length check or from a negative count sent by the
@@ -1203,8 +1203,9 @@ namespace TradeClient
          int period = 0;
 
          symname = null;
-         // 15 bytes is the smallest header accepted: a string followed by two Int32 values.
-         if(mb.Length() >= 15)
+         // 10 bytes is the smallest header accepted: a one-letter string with its length byte
+         // followed by two Int32 values.
+         if(mb.Length() >= 10)
             {
             symname = mb.ReadString();
             period = (int)mb.ReadInt32();

@@ -241,7 +241,7 @@ namespace TradeClient
             int count = -6;
 
             symname = null;
-            if (inparams.Length() >= 11) // Minimum SymLen+SymData * 2 + int + (11*int)
+            if (inparams.Length() >= 6) // Minimum int + SymLen + one letter of SymData
             {
                 count = (int)inparams.ReadInt32();
                 symname = inparams.ReadString();

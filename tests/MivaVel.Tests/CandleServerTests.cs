@@ -101,6 +101,11 @@ namespace MivaVel.Tests
                 }
                 Assert.Equal(new[] { 60, 300, 900, 3600, 86400 }, sizes);
                 Assert.Equal(17, TimeZoneInfo.ConvertTimeFromUtc(times.Last().Time, TimeZoneInfo.FindSystemTimeZoneById("America/New_York")).Hour);
+
+                // An hour with no ticks gives empty answers, also for a four-letter name.
+                DateTime later = now.AddDays(30);
+                Assert.Empty((ClientComm.CandleData[])Wait(comm, comm.ReadCandleValues("EUR2", 900, later, later.AddHours(1), ClientComm.RequestFlags.Inclusive, 0), ClientComm.ResponseType.CandleValues).Item);
+                Assert.Empty((ClientComm.CandleData[])Wait(comm, comm.ReadCandleTimes("EUR2", later, later.AddHours(1), ClientComm.RequestFlags.Inclusive, 0), ClientComm.ResponseType.CandleTimes).Item);
             });
         }
 

@@ -16,7 +16,7 @@ namespace MivaVel.Tests
         internal static string MakeData(double days)
         {
             string dir = WinHelper.NewDir();
-            File.WriteAllText(Path.Combine(dir, "symbols.csv"), "# test symbols\nEURUSD,EURUSD,Forex,5,FX,1.085\nXAUUSD,XAUUSD,Bullion,0.01,Metals,2350\nBTCUSD,BTCUSD,Crypto,2,Crypto,64000\n");
+            File.WriteAllText(Path.Combine(dir, "symbols.csv"), "# test symbols\nEURUSD,EURUSD,Forex,5,FX,1.085\nXAUUSD,XAUUSD,Bullion,0.01,Metals,2350\nBTCUSD,BTCUSD,Crypto,2,Crypto,64000\nUS30,US30,Index,1,US,38500\n");
             PriceServer.PriceServer.MakeData(dir, DateTime.UtcNow.AddDays(-days), DateTime.UtcNow.AddHours(1));
             return dir;
         }
@@ -90,7 +90,7 @@ namespace MivaVel.Tests
                 ClientComm.ResponseInfo resp = Wait(comm, comm.GetSymbolStates(), 5000);
                 Assert.Equal(ClientComm.ResponseType.SymbolStates, resp.Type);
                 SymbolData[] syms = (SymbolData[])resp.Item;
-                Assert.Equal(new[] { "EURUSD", "XAUUSD", "BTCUSD" }, Array.ConvertAll(syms, s => s.FullName));
+                Assert.Equal(new[] { "EURUSD", "XAUUSD", "BTCUSD", "US30" }, Array.ConvertAll(syms, s => s.FullName));
                 Assert.Equal(SymbolData.Categories.Bullion, syms[1].Category);
                 Assert.Equal(2, syms[1].Precision);
                 Assert.Equal("Metals", syms[1].GroupID);
@@ -103,7 +103,7 @@ namespace MivaVel.Tests
                 resp = Wait(comm, comm.ReadActiveSymbolPrices(), 5000);
                 Assert.Equal(ClientComm.ResponseType.SymbolPrices, resp.Type);
                 ClientComm.PriceDataRow[] prices = (ClientComm.PriceDataRow[])resp.Item;
-                Assert.Equal("XAUUSD", prices[1].Symbol);
+                Assert.Equal(new[] { "EURUSD", "XAUUSD", "BTCUSD", "US30" }, Array.ConvertAll(prices, p => p.Symbol));
                 Assert.Equal(100, prices[1].PipFactor);
                 Assert.Equal(syms[1].AskPrice, prices[1].AskPrice);
 

@@ -122,6 +122,13 @@ namespace MivaVel.Tests
                 Tick(win);
                 Assert.Equal(3, Rows(win, "ClosedTradeList"));
                 Assert.Equal(4, File.ReadAllLines(MainWin.ConfigDirectory + "\\Orders.csv").Length);
+
+                // A second run with no orders closed starts its closed spread from zero.
+                Set(win, "RunningState", -1);
+                StartRun(win);
+                Call(win, "StartRunning_Click", null, EventArgs.Empty);
+                Tick(win);
+                Assert.Contains("Closed = 0 / 0.00 / 0.00", Get<TextBox>(win, "ResultLog").Text);
             }
             finally
             {

@@ -117,10 +117,10 @@ namespace MivaVel.Tests
             MainWin win = Open(server, out port);
             try
             {
-                // FXCM offers Forex and Bullion; GBPUSD has no tick in the last 7 days.
+                // FXCM offers Forex, Bullion, Shares and Index; GBPUSD has no tick in the last 7 days.
                 Assert.True(Tick(win, () => Symbols(win).Length > 0));
-                Assert.Equal(new[] { "EURUSD", "XAUUSD" }, Symbols(win));
-                Assert.Equal(new object[] { "Random Ticks", "Any Symbol", "EURUSD", "XAUUSD" }, WinHelper.Get<ComboBox>(win, "SymbolSelect").Items.Cast<object>().ToArray());
+                Assert.Equal(new[] { "EURUSD", "US30", "XAUUSD" }, Symbols(win));
+                Assert.Equal(new object[] { "Random Ticks", "Any Symbol", "EURUSD", "US30", "XAUUSD" }, WinHelper.Get<ComboBox>(win, "SymbolSelect").Items.Cast<object>().ToArray());
 
                 // Another server reconnects and filters again.
                 WinHelper.Get<ComboBox>(win, "ServerSelect").SelectedIndex = 3;
