@@ -90,130 +90,136 @@ namespace ConfigLib
 					// read file
 					KeyValuePair<string, Dictionary<string, KeyValue>> sectionData = new KeyValuePair<string, Dictionary<string, KeyValue>>(null, null);
 
-					do
+					try
 					{
-						line = fileIn.ReadLine();
-						if (line != null)
+						do
 						{
-							// analyze line
-							line = line.Trim();
-							if (line.Length > 0)
+							line = fileIn.ReadLine();
+							if (line != null)
 							{
-								// Section names are stored upper-cased and keys lower-cased, which
-								// makes lookups ignore case. A second header with the same name
-								// makes the Add call throw when the earlier section is copied in.
-								if (line.StartsWith("[") && line.EndsWith("]"))
+								// analyze line
+								line = line.Trim();
+								if (line.Length > 0)
 								{
-									// section key
-									if (sectionData.Key != null)
+									// Section names are stored upper-cased and keys lower-cased, which
+									// makes lookups ignore case. A second header with the same name
+									// goes on with the section read earlier.
+									if (line.StartsWith("[") && line.EndsWith("]"))
 									{
-										// copy last section to dictionary
-										ConfigData.Add(sectionData.Key, sectionData.Value);
-									}
-
-									// create new section with data
-									sectionData = new KeyValuePair<string, Dictionary<string, KeyValue>>(line.Substring(1, line.Length - 2).ToUpper(), new Dictionary<string, KeyValue>());
-									multiline = false;
-								}
-								else if (sectionData.Key != null)
-								{
-									// split name and value
-									if (multiline)
-									{
-										index = -1;
-									}
-									else
-									{
-										index = line.IndexOf('=');
-									}
-									// Index 0 means the line starts with '=', so the name is empty
-									// and the line is ignored. With no '=', the whole line becomes
-									// a name with an empty value.
-									if (index > 0)
-									{
-										// name and value
-										nameValue[0] = line.Substring(0, index).Trim();
-										nameValue[1] = line.Substring(index + 1).Trim();
-									}
-									else if (index < 0)
-									{
-										// no value
-										nameValue[0] = line.Trim();
-										nameValue[1] = "";
-									}
-									else
-									{
-										// empty
-										nameValue[0] = "";
-										nameValue[1] = "";
-									}
-									if (nameValue[0].Length > 0)
-									{
-										KeyValue entry;
-										string keyName = nameValue[0].ToLower();
-
-										if (!multiline)
+										// section key
+										if (sectionData.Key != null)
 										{
-											// A name starting with '<' opens a multi-line value.
-											// Following lines are taken whole, with no '=' split,
-											// until a line that is only '>'.
-											if (nameValue[0][0] == '<')
-											{
-												// multi line
-												nameValue[0] = nameValue[0].Substring(1).Trim();
-												keyName = nameValue[0].ToLower();
-												multiline = true;
-												currentKey = keyName;
-												if (nameValue[1].Length > 0)
-													lineCount = 1;
-												else
-													lineCount = 0;
-											}
-
-											// insert key
-											if (!sectionData.Value.ContainsKey(keyName))
-											{
-												entry = new KeyValue();
-												entry.Name = nameValue[0];
-												entry.Value = nameValue[1];
-												sectionData.Value.Add(keyName, entry);
-											}
+											// copy last section to dictionary
+											ConfigData[sectionData.Key] = sectionData.Value;
 										}
-										else if (nameValue[0].Length == 1 && nameValue[0][0] == '>')
+
+										// create new section with data
+										string sectionName = line.Substring(1, line.Length - 2).ToUpper();
+										sectionData = new KeyValuePair<string, Dictionary<string, KeyValue>>(sectionName, ConfigData.ContainsKey(sectionName) ? ConfigData[sectionName] : new Dictionary<string, KeyValue>());
+										multiline = false;
+									}
+									else if (sectionData.Key != null)
+									{
+										// split name and value
+										if (multiline)
 										{
-											// end of multiline
-											multiline = false;
+											index = -1;
 										}
 										else
 										{
-											// add line to string
-											entry = sectionData.Value[currentKey];
-											// The first continuation line replaces the value,
-											// unless the opening line carried text after '=', in
-											// which case lineCount started at 1 and lines are
-											// appended. Lines are joined with '\r', so "a" then
-											// "b" gives "a\rb".
-											if (lineCount == 0)
-												entry.Value = nameValue[0];
+											index = line.IndexOf('=');
+										}
+										// Index 0 means the line starts with '=', so the name is empty
+										// and the line is ignored. With no '=', the whole line becomes
+										// a name with an empty value.
+										if (index > 0)
+										{
+											// name and value
+											nameValue[0] = line.Substring(0, index).Trim();
+											nameValue[1] = line.Substring(index + 1).Trim();
+										}
+										else if (index < 0)
+										{
+											// no value
+											nameValue[0] = line.Trim();
+											nameValue[1] = "";
+										}
+										else
+										{
+											// empty
+											nameValue[0] = "";
+											nameValue[1] = "";
+										}
+										if (nameValue[0].Length > 0)
+										{
+											KeyValue entry;
+											string keyName = nameValue[0].ToLower();
+
+											if (!multiline)
+											{
+												// A name starting with '<' opens a multi-line value.
+												// Following lines are taken whole, with no '=' split,
+												// until a line that is only '>'.
+												if (nameValue[0][0] == '<')
+												{
+													// multi line
+													nameValue[0] = nameValue[0].Substring(1).Trim();
+													keyName = nameValue[0].ToLower();
+													multiline = true;
+													currentKey = keyName;
+													if (nameValue[1].Length > 0)
+														lineCount = 1;
+													else
+														lineCount = 0;
+												}
+
+												// insert key
+												if (!sectionData.Value.ContainsKey(keyName))
+												{
+													entry = new KeyValue();
+													entry.Name = nameValue[0];
+													entry.Value = nameValue[1];
+													sectionData.Value.Add(keyName, entry);
+												}
+											}
+											else if (nameValue[0].Length == 1 && nameValue[0][0] == '>')
+											{
+												// end of multiline
+												multiline = false;
+											}
 											else
-												entry.Value = entry.Value + "\r" + nameValue[0];
-											sectionData.Value[currentKey] = entry;
-											lineCount++;
+											{
+												// add line to string
+												entry = sectionData.Value[currentKey];
+												// The first continuation line replaces the value,
+												// unless the opening line carried text after '=', in
+												// which case lineCount started at 1 and lines are
+												// appended. Lines are joined with '\r', so "a" then
+												// "b" gives "a\rb".
+												if (lineCount == 0)
+													entry.Value = nameValue[0];
+												else
+													entry.Value = entry.Value + "\r" + nameValue[0];
+												sectionData.Value[currentKey] = entry;
+												lineCount++;
+											}
 										}
 									}
 								}
 							}
 						}
+						while (line != null);
 					}
-					while (line != null);
-
-					fileIn.Close();
+					finally
+					{
+						fileIn.Close();
+					}
 
 					// The last section has no following header to flush it, so it is added here.
 					if (sectionData.Key != null)
 					{
 						// copy last section to dictionary
-						ConfigData.Add(sectionData.Key, sectionData.Value);
+						ConfigData[sectionData.Key] = sectionData.Value;
 					}
 				}
 			}
