@@ -75,11 +75,11 @@ namespace TradeClient
         {
             // easy approach for now. always expand buffer at start if
             // there's even a chance we'll now need it
-            if (WritePos + len + 8 > (Buffer.Length << 3))
+            while (WritePos + len + 8 > (Buffer.Length << 3))
             {
-                // The +8 leaves a spare byte of slack. A single doubling covers len of 32 or less,
-                // since the array is always at least 1 byte.
-                Array.Resize(ref Buffer, Buffer.Length * 2);
+                // The +8 leaves a spare byte of slack. A small or empty supplied array may need
+                // more than one doubling.
+                Array.Resize(ref Buffer, Math.Max(1, Buffer.Length * 2));
             }
 
             int sh, avail;

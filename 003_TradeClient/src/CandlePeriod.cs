@@ -65,9 +65,7 @@ namespace TradeClient
             if (size < 0)
             {
                 UtcTime = baseutc;
-                // The extra day means a UTC time close to the start of a month can land in the
-                // next month in market time.
-                DateTime dt = grp.ToMarketTime(UtcTime.AddDays(1));
+                DateTime dt = grp.ToMarketTime(UtcTime);
                 MktTime = new DateTime(dt.Year, dt.Month, 1);
                 NextMktTime = MktTime.AddMonths(-size);
                 UtcTime = grp.FromMarketTime(MktTime);

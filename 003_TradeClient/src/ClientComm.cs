@@ -65,7 +65,7 @@ namespace TradeClient
       /// <summary>  Destructor calls Close to destroy this object and free up system resources </summary>
       ~ClientComm()  {  Close();  }
       /// <summary>  Destructor can call this method to destroy this object, so it can GC'ed </summary>
-      public void Close() { Ctrl.RemoveClient(this); }
+      public void Close() { Ctrl.RemoveClient(this); ReplyEvent.Close(); }
 #endregion
 #region Public Methods
 
@@ -1017,7 +1017,7 @@ namespace TradeClient
                PrevCandleSecs = int.MinValue;
                // PrevCandleSecs is negative when the previous candle starts before this period,
                // and stays int.MinValue when there is no previous time.
-               if(prev.Time > DateTime.MinValue) 
+               if(prev.Time > DateTime.MinValue && period != null)
                   PrevCandleSecs = (int)(prev.Time - period.UtcTime).TotalSeconds;
                }
             else

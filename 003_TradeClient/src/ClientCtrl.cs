@@ -464,6 +464,7 @@ namespace TradeClient
                             catch (Exception e)
                             {
                                 LogMessage("Connect Exception: " + e.Message, LogLevel.High);
+                                ResetConnection(null);
                                 reconloop = 10000;
                             }
                             // The buffers are reset and the first receive is posted under the
@@ -579,14 +580,15 @@ namespace TradeClient
                 // Check its the current connection and that connection hasn't changed
                 if (callref.ConnSkt == callref.Ctrl.ConnSocket)
                 {
-                    // A read count of 0 means the peer closed the link, yet a new receive is still
-                    // posted, and the link is then dropped only by the 10 s timeout.
+                    // A read count of 0 means the peer closed the link, so it is dropped at once.
                     if (readcnt > 0)
                     {
                         callref.Ctrl.ReadBuffer.Append(callref.Ctrl.ReadData, readcnt);
                         callref.Ctrl.CheckReadMessages(callref.ConnSkt);
+                        callref.ConnSkt.BeginReceive(callref.Ctrl.ReadData, 0, callref.Ctrl.ReadData.Length, SocketFlags.None, new AsyncCallback(ReadCallback), callref);
                     }
-                    callref.ConnSkt.BeginReceive(callref.Ctrl.ReadData, 0, callref.Ctrl.ReadData.Length, SocketFlags.None, new AsyncCallback(ReadCallback), callref);
+                    else
+                        callref.Ctrl.ResetConnection(callref.ConnSkt);
                 }
             }
             catch (Exception e)
@@ -655,12 +657,24 @@ namespace TradeClient
                             }
                             break;
                         case NetMessage.MsgID.ClientInit:
-                            // A new handshake discards all market and candle state from the
-                            // earlier session. Old readers still holding the previous dictionaries
-                            // keep their own copies.
-                            MarketGroups = new Dictionary<string, MarketGroupInfo>();
-                            SymbolGroups = new Dictionary<string, MarketGroupInfo>();
-                            SymbolLiveCandles = new Dictionary<string, LiveCandleData>();
+                            // A new handshake clears the market groups of the earlier session,
+                            // and prepared symbols wait for a new snapshot, asked for again once
+                            // their live ticks come in.
+                            lock (MarketGroups)
+                            {
+                                MarketGroups.Clear();
+                                SymbolGroups.Clear();
+                            }
+                            lock (SymbolLiveCandles)
+                            {
+                                foreach (LiveCandleData livedata in SymbolLiveCandles.Values)
+                                {
+                                    livedata.Candles = null;
+                                    livedata.Ticks.Clear();
+                                    livedata.NeedRequest = true;
+                                    livedata.Requesting = false;
+                                }
+                            }
                             ServerAlive = true;
                             SendBroadcastOptions();
 

@@ -134,6 +134,11 @@ namespace TradeClient
 					Nodes.Add(node);
 				}
 			}
+			// A single value still needs a one bit code, so an unused value is set beside it
+			if (Nodes.Count == 1)
+			{
+				Nodes.Add(new HuffNode { Child1 = -1, Child2 = -1, Identity = Nodes[0].Identity ^ 1 });
+			}
 			UsedCodes = Nodes.Count;
 
 			// Add branches until all added
@@ -253,6 +258,11 @@ namespace TradeClient
 				node.Count = kvp.Value;
 				usedcodes[kvp.Key] = Nodes.Count;
 				Nodes.Add(node);
+			}
+			// A single value still needs a one bit code, so an unused value is set beside it
+			if (Nodes.Count == 1)
+			{
+				Nodes.Add(new HuffNode { Child1 = -1, Child2 = -1, Identity = Nodes[0].Identity ^ 1 });
 			}
 			UsedCodes = Nodes.Count;
 

@@ -282,15 +282,14 @@ namespace TradeClient
             TimePeriods = new List<TimePeriod>();
 
             // upsample into periods, using the joined normal and special time periods
-            var timeperiods = (NormalTimes + "," + SpecialTimes).Split(',');
+            var timeperiods = (NormalTimes + "," + SpecialTimes).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             string retv = null;
 
             // all +joined+ time periods in string
             foreach (var tp in timeperiods)
             {
-                // Blank entries, such as from an empty SpecialTimes, fail to parse and set the
-                // error text as well.
+                // Empty entries, such as from an empty SpecialTimes, are left out above.
                 string timeperiod = tp.Trim().ToUpper();
 
                 // get the mode char

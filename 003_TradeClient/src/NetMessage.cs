@@ -204,10 +204,8 @@ namespace TradeClient
 			{
 				Identity = msg;
 				DataLen = datlen;
-				DataChk = CalcDataChecksum(msgdata, 0, datlen);
 				ClientID = clientid;
 				ClientSeq = clientseq;
-				HeadChk = CalcHeadChecksum();
 
 				if (msgdata == null)
 				{
@@ -224,6 +222,8 @@ namespace TradeClient
 					Data = new byte[datlen];
 					System.Buffer.BlockCopy(msgdata, 0, Data, 0, msgdata.Length);
 				}
+				DataChk = CalcDataChecksum(Data, 0, datlen);
+				HeadChk = CalcHeadChecksum();
 				ok = true;
 			}
 			return ok;

@@ -85,6 +85,8 @@ namespace MivaVel.Tests
             period.CalcPeriod(Ten, ny, -1);
             Assert.Equal(new DateTime(2026, 6, 30, 21, 0, 0), period.UtcTime);
             Assert.Equal(new DateTime(2026, 7, 31, 21, 0, 0), period.NextUtcTime);
+            period.CalcPeriod(new DateTime(2026, 7, 31, 12, 0, 0, DateTimeKind.Utc), ny, -1);
+            Assert.Equal(new DateTime(2026, 6, 30, 21, 0, 0), period.UtcTime);
         }
 
         [Fact]
@@ -92,6 +94,7 @@ namespace MivaVel.Tests
         {
             // 2026-07-15 is a Wednesday; New York is four hours behind UTC in July
             var grp = Group("America/New_York", 0, "WEEK@0930-1600,WED/1200-1300,SUN@2200-0600,20260716%0000-2400");
+            Assert.Null(grp.SetActiveTimes("WEEK@0930-1600,WED/1200-1300,SUN@2200-0600,20260716%0000-2400", ""));
             Assert.True(grp.IsActiveAt(Ten.AddHours(4)));
             Assert.False(grp.IsActiveAt(Ten.AddHours(12)));
             Assert.False(grp.IsActiveAt(Ten.AddHours(6.5)));

@@ -59,7 +59,10 @@ namespace MivaVel.Tests
                 Thread.Sleep(11000);
                 Assert.True(comm.IsConnectionValid());
 
+                // A server that closes the link is seen at once, not at the timeout.
                 server.Stop();
+                Thread.Sleep(1000);
+                Assert.False(comm.IsConnectionValid());
                 server = new PriceServer.PriceServer(dir);
                 server.Start(port);
                 Assert.Equal(ClientComm.ResponseType.ServerConnect, Wait(comm, -1, 30000).Type);
@@ -70,6 +73,28 @@ namespace MivaVel.Tests
                 ctrl.Stop();
                 server.Stop();
             }
+        }
+
+        [Fact]
+        public void PackedOneTimeWideBitsOnSmallArraysAndShortMessageData()
+        {
+            var bits = new BitBuffer();
+            DateTime at = new DateTime(2026, 7, 15, 10, 0, 0, 123, DateTimeKind.Utc);
+            PackData.CompressDates(new List<DateTime> { at }, bits);
+            DateTime[] dates;
+            Assert.Equal(1, PackData.DecompressDates(bits, out dates));
+            Assert.Equal(at, dates[0]);
+
+            bits = new BitBuffer(new byte[1], 8);
+            bits.Append(32, 0x12345678);
+            bits.Read(8);
+            Assert.Equal(0x12345678, bits.Read(32));
+
+            // Data shorter than the given length is padded with zeros under valid checksums.
+            var msg = new NetMessage();
+            Assert.True(msg.BuildMsg(NetMessage.MsgID.KeepAlive, new byte[] { 1, 2 }, 4, 1, 2));
+            byte[] wire = msg.GetMsgData();
+            Assert.Equal(wire.Length, NetMessage.GetMessageHead(wire, wire.Length).CheckValidMessage(wire, wire.Length));
         }
 
         [Fact]
