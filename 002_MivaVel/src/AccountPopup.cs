@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using ConfigLib;
 
 namespace MivaVel
@@ -61,18 +62,19 @@ namespace MivaVel
 		internal Boolean DefineNewAccount(Form parent)
 		{
 			Boolean ret = false;
+			Double deposit;
+			Int32 leverage;
 			// The combo is a drop-down list, so setting SelectedItem to a string that is not one
 			// of the items leaves the current selection in place.
 			CurrencyCombo.SelectedItem = DepositCurrency;
 			DepositEdit.Text = StartDeposit.ToString();
 			LeverageEdit.Text = Leverage.ToString();
-			if (ShowDialog(parent) == DialogResult.OK)
+			// A deposit or leverage that is not a number leaves the account as it was.
+			if (ShowDialog(parent) == DialogResult.OK && Double.TryParse(DepositEdit.Text, out deposit) && Int32.TryParse(LeverageEdit.Text, out leverage))
 			{
 				SetCurrency(CurrencyCombo.Text);
-				// Parse throws on text that is not a number, so an invalid entry raises out of
-				// this method after SetCurrency has already changed the currency.
-				StartDeposit = Math.Round(Double.Parse(DepositEdit.Text), DepositDecDigits);
-				Leverage = Int32.Parse(LeverageEdit.Text);
+				StartDeposit = Math.Round(deposit, DepositDecDigits);
+				Leverage = leverage;
 				ret = true;
 				// Starting a new account clears the order history and resets the current deposit
 				// to the new starting amount.
@@ -122,17 +124,18 @@ namespace MivaVel
 				order = OrdersList[i];
 				line.Clear();
 				// Fields are joined with bare commas and are not quoted, so a symbol or ID that
-				// contains a comma shifts the later columns.
-				line.AppendFormat("{0:yyyy-MM-dd HH:mm:ss},{1}", order.RunTime, order.Identity);
-				line.AppendFormat(",{0},{1}", order.Symbol, order.Quantity);
+				// contains a comma shifts the later columns. Numbers and times are written in the
+				// invariant culture whatever the machine's.
+				line.AppendFormat(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss},{1}", order.RunTime, order.Identity);
+				line.AppendFormat(CultureInfo.InvariantCulture, ",{0},{1}", order.Symbol, order.Quantity);
 				if (order.ForBuy) line.Append(",Buy");
 				else   line.Append(",Sell");
-				line.AppendFormat(",{0:yyyy-MM-dd HH:mm:ss},{1:G8}", order.OpenTime, order.OpenPrice);
-				line.AppendFormat(",{0:G8},{1:G8}", order.StopLoss, order.TakeProfit);
-				line.AppendFormat(",{0:yyyy-MM-dd HH:mm:ss},{1:G8}", order.CloseTime, order.ClosePrice);
+				line.AppendFormat(CultureInfo.InvariantCulture, ",{0:yyyy-MM-dd HH:mm:ss},{1:G8}", order.OpenTime, order.OpenPrice);
+				line.AppendFormat(CultureInfo.InvariantCulture, ",{0:G8},{1:G8}", order.StopLoss, order.TakeProfit);
+				line.AppendFormat(CultureInfo.InvariantCulture, ",{0:yyyy-MM-dd HH:mm:ss},{1:G8}", order.CloseTime, order.ClosePrice);
 				// Only one spread is stored, the mean of the open and close spreads. For example,
 				// 1.2 and 1.8 are saved as 1.50.
-				line.AppendFormat(",{0:F2},{1:F2}", order.CurrProfit, (order.OpenSpread + order.CloseSpread) * 0.5);
+				line.AppendFormat(CultureInfo.InvariantCulture, ",{0:F2},{1:F2}", order.CurrProfit, (order.OpenSpread + order.CloseSpread) * 0.5);
 				outf.WriteLine(line.ToString());
 			}
 			outf.Close();
@@ -207,23 +210,23 @@ namespace MivaVel
 							else
 							{
 								order = new TradeOrder();
-								order.RunTime = DateTime.Parse(parts[idx.RunAt]);
+								order.RunTime = DateTime.Parse(parts[idx.RunAt], CultureInfo.InvariantCulture);
 								order.Identity = parts[idx.OrderID];
 								order.Symbol = parts[idx.Symbol];
 								order.Quantity = Int32.Parse(parts[idx.Quantity]);
 								order.ForBuy = parts[idx.OrdType][0] == 'B';
-								order.OpenTime = DateTime.Parse(parts[idx.OpenAt]);
-								order.OpenPrice = Double.Parse(parts[idx.OpenPrice]);
+								order.OpenTime = DateTime.Parse(parts[idx.OpenAt], CultureInfo.InvariantCulture);
+								order.OpenPrice = Double.Parse(parts[idx.OpenPrice], CultureInfo.InvariantCulture);
 								// StopLoss and TakeProfit are optional columns. Every other column
 								// must be present, or the line is dropped as corrupt.
-								if (idx.StopLoss >= 0) order.StopLoss = Double.Parse(parts[idx.StopLoss]);
-								if (idx.TakeProfit >= 0) order.TakeProfit = Double.Parse(parts[idx.TakeProfit]);
-								order.CloseTime = DateTime.Parse(parts[idx.CloseAt]);
-								order.ClosePrice = Double.Parse(parts[idx.ClosePrice]);
-								order.CurrProfit = Double.Parse(parts[idx.Profit]);
+								if (idx.StopLoss >= 0) order.StopLoss = Double.Parse(parts[idx.StopLoss], CultureInfo.InvariantCulture);
+								if (idx.TakeProfit >= 0) order.TakeProfit = Double.Parse(parts[idx.TakeProfit], CultureInfo.InvariantCulture);
+								order.CloseTime = DateTime.Parse(parts[idx.CloseAt], CultureInfo.InvariantCulture);
+								order.ClosePrice = Double.Parse(parts[idx.ClosePrice], CultureInfo.InvariantCulture);
+								order.CurrProfit = Double.Parse(parts[idx.Profit], CultureInfo.InvariantCulture);
 								// Both spreads get the saved mean, so saving again writes the same
 								// value back.
-								order.OpenSpread = order.CloseSpread = Double.Parse(parts[idx.Spread]);
+								order.OpenSpread = order.CloseSpread = Double.Parse(parts[idx.Spread], CultureInfo.InvariantCulture);
 								OrdersList.Add(order);
 							}
 						}

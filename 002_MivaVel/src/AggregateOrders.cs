@@ -151,6 +151,7 @@ namespace MivaVel
             AvgOpenIsBuy = true;
             TotOpenSpread = 0.0;
             TotOpenPpProfit = 0.0;
+            TotOpenPpStopProfit = 0.0;
             TotOpenDepProfit = 0.0;
             BreakEvenPrice = 0.0;
             BreakEvenTriggerHit = false;

@@ -225,9 +225,12 @@ namespace MivaVel
 
                 // The stored range moves 1/30 of the way towards this frame's extremes each
                 // render, so the vertical scale drifts smoothly instead of jumping. E.g. 100 and
-                // new high 130 gives 101.
-                HighestVal = (HighestVal * 29 + highest) / 30.0;
-                LowestVal = (LowestVal * 29 + lowest) / 30.0;
+                // new high 130 gives 101. A frame with no prices leaves it as it is.
+                if (highest >= lowest)
+                {
+                    HighestVal = (HighestVal * 29 + highest) / 30.0;
+                    LowestVal = (LowestVal * 29 + lowest) / 30.0;
+                }
             }
 
             DrawInformation(symbolmsg, tm);
@@ -497,7 +500,7 @@ namespace MivaVel
         private void DrawMovAvgLines()
         {
             Pen movepen;
-            Point[] points = new Point[CandlesInView];
+            List<Point> points;
             int movidx;
             int idx;
             int testidx;
@@ -506,25 +509,29 @@ namespace MivaVel
 
             for (movidx = 0; movidx < CandleData.MALength.Length; movidx++)
             {
+                points = new List<Point>();
                 for (idx = 0; idx < CandlesInView; idx++)
                 {
-                    // Slots whose shifted index falls outside the list keep whatever point the
-                    // array already holds, which is (0,0) at the start of the array.
+                    // Slots whose shifted index falls outside the list get no point, and a slot
+                    // with no average yet holds the level of the point before it, if any.
                     testidx = CurrentCandle - CandlesInView + idx + 1 - MAOffsets[movidx];
                     if (testidx >= 0 && testidx < CandleList.Count)
                     {
                         testdata = CandleList[testidx];
                         testval = testdata.MovAvgs[movidx];
                         if (testval != 0 && testdata.Close > 0)
-                            points[idx] = new Point((int)(idx * CandleWid + (CandleWid * 0.5)), CalcPositionY((double)(testval)));
-                        else
-                            points[idx] = new Point((int)(idx * CandleWid + (CandleWid * 0.5)), points[idx - 1].Y);
+                            points.Add(new Point((int)(idx * CandleWid + (CandleWid * 0.5)), CalcPositionY((double)(testval))));
+                        else if (points.Count > 0)
+                            points.Add(new Point((int)(idx * CandleWid + (CandleWid * 0.5)), points[points.Count - 1].Y));
                     }
                 }
 
-                movepen = new Pen(MAColours[movidx], 1);
-                Surf.DrawLines(movepen, points);
-                movepen.Dispose();
+                if (points.Count > 1)
+                {
+                    movepen = new Pen(MAColours[movidx], 1);
+                    Surf.DrawLines(movepen, points.ToArray());
+                    movepen.Dispose();
+                }
             }
         }
 

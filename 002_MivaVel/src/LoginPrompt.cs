@@ -12,8 +12,9 @@ namespace MivaVel
 		internal class RequestState
 		{
 			internal HttpWebRequest Req;
-			internal Int32 ResCode;
+			internal volatile Int32 ResCode;
 			internal String Response;
+			internal String Form;
 		}
 		private RequestState ServerRequest;
 
@@ -70,11 +71,11 @@ namespace MivaVel
 			{
 				String resp;
 				Int32 recod = req.ResCode;
-				// Clearing the code right away means each result is handled once, even though the
-				// timer keeps firing.
-				req.ResCode = 0;
 				if (recod != 0)
 				{
+					// Clearing the code means each result is handled once, even though the timer
+					// keeps firing.
+					req.ResCode = 0;
 					resp = req.Response;
 					// -1 means the request failed, -2 means reading the body failed, and 1 means a
 					// body was received.
@@ -111,14 +112,17 @@ namespace MivaVel
 		private void CheckCredentials()
 		{
 			// Owner must be a MainWin, or this cast throws.
-			String cstr = ((MainWin)Owner).LoginAddress;
-			cstr = cstr + "?user=" + Uri.EscapeDataString(UserNameEntry.Text ?? "");
+			// The credentials go in the body of a POST, so the password is kept out of the address.
+			String cstr = "user=" + Uri.EscapeDataString(UserNameEntry.Text ?? "");
 			cstr = cstr + "&pass=" + Uri.EscapeDataString(PasswordEntry.Text ?? "");
 			cstr = cstr + "&ver=" + ((MainWin)Owner).AppVersion.ToString();
 			// Forces TLS 1.2 for the whole process, not just this request.
 			ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 			ServerRequest = new RequestState();
-			ServerRequest.Req = (HttpWebRequest)WebRequest.Create(cstr);
+			ServerRequest.Req = (HttpWebRequest)WebRequest.Create(((MainWin)Owner).LoginAddress);
+			ServerRequest.Req.Method = "POST";
+			ServerRequest.Req.ContentType = "application/x-www-form-urlencoded";
+			ServerRequest.Form = cstr;
 			ThreadPool.QueueUserWorkItem(new WaitCallback(RequestVerification), ServerRequest);
 		}
 
@@ -130,12 +134,15 @@ namespace MivaVel
 			HttpWebResponse wrp = null;
 			try
 			{
+				Byte[] form = Encoding.UTF8.GetBytes(req.Form);
+				using (System.IO.Stream reqStream = req.Req.GetRequestStream())
+					reqStream.Write(form, 0, form.Length);
 				wrp = (HttpWebResponse)req.Req.GetResponse();
 			}
 			catch (Exception ex)
 			{
-				req.ResCode = -1;
 				req.Response = ex.ToString();
+				req.ResCode = -1;
 			}
 			if (wrp != null)
 			{
@@ -147,17 +154,17 @@ namespace MivaVel
 				}
 				catch (Exception ex)
 				{
-					req.ResCode = -2;
 					req.Response = ex.ToString();
+					req.ResCode = -2;
 				}
 				// An unclosed response keeps its connection, and the host allows only two.
 				wrp.Close();
-				// An empty body leaves ResCode at 0, so the timer never reports anything and the
-				// controls stay disabled.
-				if (buf != null && tot > 0)
+				// The response is set before the code that tells the UI thread it is there. An
+				// empty body is an answer too, and not "OK:".
+				if (buf != null)
 				{
-					req.ResCode = 1;
 					req.Response = Encoding.UTF8.GetString(buf, 0, tot);
+					req.ResCode = 1;
 				}
 			}
 		}
@@ -207,8 +214,8 @@ namespace MivaVel
 			}
 			catch (Exception ex)
 			{
-				req.ResCode = -1;
 				req.Response = ex.ToString();
+				req.ResCode = -1;
 			}
 			if (wrp != null)
 			{
@@ -220,15 +227,15 @@ namespace MivaVel
 				}
 				catch (Exception ex)
 				{
-					req.ResCode = -2;
 					req.Response = ex.ToString();
+					req.ResCode = -2;
 				}
 				// An unclosed response keeps its connection, and the host allows only two.
 				wrp.Close();
-				if (buf != null && tot > 0)
+				if (buf != null)
 				{
-					req.ResCode = 1;
 					req.Response = Encoding.UTF8.GetString(buf, 0, tot);
+					req.ResCode = 1;
 				}
 			}
 		}

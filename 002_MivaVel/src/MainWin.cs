@@ -2473,9 +2473,8 @@ namespace MivaVel
                     this.UserAccount.RunTime = ord.RunTime;
                     this.UserAccount.NumberOfRuns++;
 
-                    // This blank-row test uses i > 1, so no separator is added before the second
-                    // order.
-                    if(i > 1)
+                    // Every run after the first is set off by a blank row.
+                    if(i > 0)
                     {
                         this.ClosedTradeList.Items.Add("");
                     }

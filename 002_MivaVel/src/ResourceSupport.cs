@@ -99,8 +99,8 @@ namespace MivaVel
         internal static void AssignMenuLabels(ToolStrip menu)
         {
             string res;
-            // Every top-level item must be a ToolStripMenuItem, or the cast in this loop throws.
-            foreach (ToolStripMenuItem item in menu.Items)
+            // Separators and other items are relabelled too; only menu items have drop-downs.
+            foreach (ToolStripItem item in menu.Items)
             {
                 if (item.Text.StartsWith(@"@"))
                 {
@@ -110,7 +110,8 @@ namespace MivaVel
                         item.Text = res;
                 }
 
-                AssignMenuLabels(item.DropDown);
+                if (item is ToolStripMenuItem)
+                    AssignMenuLabels(((ToolStripMenuItem)item).DropDown);
             }
         }
 

@@ -626,6 +626,10 @@ void ApplyChanges_Click(Object sender, EventArgs e)
         {
              GlobalStopLossCurrent = newval;
         }
+        else
+        {
+            GlobalStopCurrent.Text = GlobalStopLossCurrent.ToString();
+        }
     }
     if (GlobalTakeCurrent.Enabled)
     {
@@ -636,6 +640,10 @@ void ApplyChanges_Click(Object sender, EventArgs e)
         else if (AppWin.ApplyNewGlobalTakeProfit(newval))
         {
              GlobalTakeProfitCurrent = newval;
+        }
+        else
+        {
+            GlobalTakeCurrent.Text = GlobalTakeProfitCurrent.ToString();
         }
     }
     if (BreakEvenCombo.Enabled)

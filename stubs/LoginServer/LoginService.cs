@@ -1,9 +1,10 @@
 // A stand-in for the login service that MivaVel signs in with (LoginPrompt.CheckCredentials and
 // LoginPrompt.VerifyUser). It serves plain HTTP on 127.0.0.1, path /code/login.php:
-//   ?user=U&pass=P&ver=V  answers "OK:<code>" when U:P is in the accounts file, and remembers the
-//                         new code for U;
-//   ?user=U&code=C&ver=V  answers "OK:" when C is the code last issued to U;
-// anything else gets a refusal that does not start with "OK:".
+//   POST user=U&pass=P&ver=V  (form body) answers "OK:<code>" when U:P is in the accounts file,
+//                             and remembers the new code for U;
+//   ?user=U&code=C&ver=V      answers "OK:" when C is the code last issued to U;
+// anything else, a password in the address among it, gets a refusal that does not start with
+// "OK:".
 // Start: mono LoginServer.exe [port] [accounts file]  (defaults: 8088, accounts.txt beside the exe)
 using System;
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Web;
 
 namespace LoginServer
 {
@@ -67,7 +69,11 @@ namespace LoginServer
 				String answer;
 				if (ctx.Request.Url.AbsolutePath == "/code/login.php")
 				{
-					answer = Check(ctx.Request.QueryString);
+					NameValueCollection form = new NameValueCollection();
+					if (ctx.Request.HasEntityBody)
+						using (StreamReader reader = new StreamReader(ctx.Request.InputStream))
+							form = HttpUtility.ParseQueryString(reader.ReadToEnd());
+					answer = Check(ctx.Request.QueryString, form);
 				}
 				else
 				{
@@ -82,9 +88,9 @@ namespace LoginServer
 			}
 		}
 
-		private String Check(NameValueCollection query)
+		private String Check(NameValueCollection query, NameValueCollection form)
 		{
-			String user = query["user"] ?? "", pass = query["pass"], code = query["code"];
+			String user = form["user"] ?? query["user"] ?? "", pass = form["pass"], code = query["code"];
 			String known;
 			if (pass != null)
 			{

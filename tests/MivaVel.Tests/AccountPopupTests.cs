@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using ConfigLib;
 using Xunit;
 
@@ -27,10 +29,19 @@ namespace MivaVel.Tests
                 CurrProfit = -36.99, OpenSpread = 1.0, CloseSpread = 1.0 };
             acc.OrdersList.Add(buy);
             acc.OrdersList.Add(sell);
-            acc.SaveOrders();
-
             var again = new AccountPopup();
-            again.LoadOrders();
+            // on a machine that writes numbers with a decimal comma
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                acc.SaveOrders();
+                again.LoadOrders();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal(2, again.OrdersList.Count);
             TradeOrder b = again.OrdersList[0], s = again.OrdersList[1];
             Assert.Equal(new object[] { run, "00010001", "EURUSD", 10000, true, run.AddMinutes(5), 1.08123, 1.0802, 1.0832, run.AddMinutes(9), 1.08201, 72.14, 1.5, 1.5 },

@@ -16,12 +16,14 @@ namespace MivaVel.Tests
         {
             string accounts = Path.GetTempFileName();
             File.WriteAllText(accounts, "tester:s3cret\n");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort(), emptyport = FreePort();
             var service = new LoginService(port, accounts);
             service.Start();
+            // A server that answers with an empty body.
+            var empty = new HttpListener();
+            empty.Prefixes.Add("http://127.0.0.1:" + emptyport + "/");
+            empty.Start();
+            ThreadPool.QueueUserWorkItem(s => { while(empty.IsListening) try { empty.GetContext().Response.Close(); } catch(Exception) { } });
             MainWin win = WinHelper.Open();
             var prompt = new LoginPrompt();
             try
@@ -40,6 +42,17 @@ namespace MivaVel.Tests
                 Assert.Equal(1, req.ResCode);
                 Assert.False(req.Response.StartsWith("OK:"));
                 req.ResCode = 0;
+
+                // An empty answer is a refusal too, and not a request left waiting.
+                win.LoginAddress = "http://127.0.0.1:" + emptyport + "/code/login.php";
+                WinHelper.Call(prompt, "CheckCredentials");
+                req = WinHelper.Get<LoginPrompt.RequestState>(prompt, "ServerRequest");
+                for (int i = 0; i < 500 && req.ResCode == 0; i++)
+                    Thread.Sleep(10);
+                Assert.Equal(1, req.ResCode);
+                Assert.Equal("", req.Response);
+                req.ResCode = 0;
+                win.LoginAddress = "http://127.0.0.1:" + port + "/code/login.php";
 
                 WinHelper.Get<TextBox>(prompt, "PasswordEntry").Text = "s3cret";
                 WinHelper.Call(prompt, "CheckCredentials");
@@ -69,8 +82,18 @@ namespace MivaVel.Tests
                 prompt.Dispose();
                 win.Dispose();
                 service.Stop();
+                empty.Close();
                 File.Delete(accounts);
             }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static int Tick(MainWin win)

@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 using Xunit;
 
 namespace MivaVel.Tests
@@ -15,6 +16,19 @@ namespace MivaVel.Tests
             Assert.Equal("plain", ResourceSupport.DecodeStr("plain"));
             Assert.Null(ResourceSupport.DecodeStr(null));
             Assert.Equal("1 of 2", ResourceSupport.FormatStr(@"{0} of {1}", 1, 2));
+        }
+
+        [Fact]
+        public void MenuLabelsPassSeparators()
+        {
+            var file = new ToolStripMenuItem("@Menu_File");
+            var exit = new ToolStripMenuItem("@Menu_File_Exit");
+            file.DropDownItems.Add(new ToolStripSeparator());
+            file.DropDownItems.Add(exit);
+            var menu = new MenuStrip();
+            menu.Items.Add(file);
+            ResourceSupport.AssignMenuLabels(menu);
+            Assert.False(exit.Text.StartsWith("@"));
         }
     }
 }

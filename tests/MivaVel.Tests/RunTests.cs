@@ -223,6 +223,16 @@ namespace MivaVel.Tests
                 Tick(win);
                 Assert.Equal(2, Rows(win, "ClosedTradeList"));
 
+                // A deposit that is not a number leaves the account as it was.
+                Answer(f =>
+                {
+                    Get<ComboBox>(f, "CurrencyCombo").SelectedItem = "$ USD";
+                    Get<TextBox>(f, "DepositEdit").Text = "lots";
+                    f.DialogResult = DialogResult.OK;
+                }, () => Call(win, "MenuFileNewAccount_Click", null, EventArgs.Empty));
+                Assert.Equal("\u00a3 GBP", Get<AccountPopup>(win, "UserAccount").DepositCurrency);
+                Assert.Equal(2, Rows(win, "ClosedTradeList"));
+
                 Answer(f =>
                 {
                     Get<ComboBox>(f, "CurrencyCombo").SelectedItem = "$ USD";
@@ -310,6 +320,19 @@ namespace MivaVel.Tests
                 Assert.Equal("10000", quantity.Text);
                 model.SelectedItem = MainWin.ModelTypes.Zen10;
                 Assert.Equal("2000", quantity.Text);
+
+                // In a run, a current global stop that is refused shows the one in force again.
+                Set(win, "UserCheckCode", "ok");
+                StartRun(win);
+                Panel(win, "BuyButton_Click");
+                Advance(win, () => false, 1);
+                var current = Get<ComboBox>(panel, "GlobalStopCurrent");
+                current.Text = "-500";
+                Panel(win, "ApplyChanges_Click");
+                Get<CheckBox>(panel, "GlobalStopCheck").Checked = true;
+                current.Text = "1000";
+                Panel(win, "ApplyChanges_Click");
+                Assert.Equal("-500", current.Text);
             }
             finally
             {
