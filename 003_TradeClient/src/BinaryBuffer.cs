@@ -162,7 +162,7 @@ namespace TradeClient
         {
             // The prefix counts UTF-8 bytes and not characters; for example "é" is one character
             // but 2 bytes.
-            byte[] strbuf = (new System.Text.UTF8Encoding()).GetBytes(str);
+            byte[] strbuf = new UTF8Encoding().GetBytes(str);
 
             // Reserves 4 bytes for the prefix, one more than the 3-byte maximum, so the AddByte
             // calls and the BlockCopy below never run past the end.

@@ -165,7 +165,7 @@ namespace TradeClient
                     {
                         // mask out only what was written
                         int mask = (1 << avail) - 1;
-                        val |= (tmpval & mask) << (int)(chk - avail);
+                        val |= (tmpval & mask) << (chk - avail);
                         chk -= avail;
                         sh = 0;
                         ++bytepos;
@@ -173,7 +173,7 @@ namespace TradeClient
                     else
                     {
                         // shift down to the low
-                        tmpval >>= (int)(avail - chk);
+                        tmpval >>= avail - chk;
                         // mask low bits - retaining sign (numbers are encoded originally from LSB)
                         int mask = (1 << chk) - 1;
                         val |= tmpval & mask;
@@ -238,7 +238,7 @@ namespace TradeClient
                         int mask = (1 << avail) - 1;
                         // The masked bits are placed above the chk - avail bits that are still to
                         // come, which rebuilds the big-endian order used by Append.
-                        val |= (tmpval & mask) << (int)(chk - avail);
+                        val |= (tmpval & mask) << (chk - avail);
                         chk -= avail;
                         sh = 0;
                         ++bytepos;
@@ -246,7 +246,7 @@ namespace TradeClient
                     else
                     {
                         // shift down to the low
-                        tmpval >>= (int)(avail - chk);
+                        tmpval >>= avail - chk;
                         // mask low bits - retaining sign (numbers are encoded originally from LSB)
                         int mask = (1 << chk) - 1;
                         val |= tmpval & mask;

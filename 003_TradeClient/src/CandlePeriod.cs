@@ -52,7 +52,7 @@ namespace TradeClient
         public void CalcPeriod(DateTime baseutc, MarketGroupInfo grp, int size)
         {
             AlignmentOffset res;
-            DateTime candle, avail;
+            DateTime candle;
 
             int offset;
 

@@ -172,9 +172,9 @@ namespace TradeClient
          if(msg != null)
             {
             rsi.RequestID = msg.ClientSeq;
-            // Sequence numbers at or above 255 are not request IDs handed out by NextSeqNum, so
-            // they are reported as -1 to show no caller request owns them.
-            if(rsi.RequestID >= 255) rsi.RequestID = -1;
+            // Sequence numbers at or above NO_SEQUENCE are not request IDs handed out by NextSeqNum,
+            // so they are reported as -1 to show no caller request owns them.
+            if(rsi.RequestID >= NetMessage.NO_SEQUENCE) rsi.RequestID = -1;
             switch(msg.Identity)
                {
             case NetMessage.MsgID.ClientInit:
@@ -284,7 +284,7 @@ namespace TradeClient
          BinaryBuffer mb = new BinaryBuffer(result.Data, result.DataLen);
          ResultMessage res;
 
-         // If reading the body fails, the result still carries BadResponse and an empty message
+         // If reading the body fails, the result still carries BrokenResponse and an empty message
          // instead of throwing.
          res.Code = (long)ErrorCodes.BrokenResponse;
          res.Message = "";
@@ -487,7 +487,7 @@ namespace TradeClient
          }
 
       private int ReadTickValuesID(string sym, DateTime from, DateTime to, RequestFlags flags,
-                                    int maxcount, byte custid, bool allowzero)
+                                    int maxcount, byte seq, bool allowzero)
          {
          BinaryBuffer mbuf = new BinaryBuffer();
          NetMessage msg = new NetMessage();
@@ -500,7 +500,7 @@ namespace TradeClient
          if((flags & RequestFlags.IncludeLast) == 0) to = to.AddMilliseconds(-1);
          // FirstOne and LastOne are applied after the inclusive adjustments and override them,
          // putting MinValue or the end of 9999 in place of one bound.
-         if((flags & RequestFlags.FirstOne) != 0) to = new DateTime(0);
+         if((flags & RequestFlags.FirstOne) != 0) to = DateTime.MinValue;
          if((flags & RequestFlags.LastOne) != 0) from = new DateTime(9999, 12, 31);
          mbuf.AddDateTime(from);
          mbuf.AddDateTime(to);
@@ -509,7 +509,7 @@ namespace TradeClient
 	      mbuf.AddByte((byte)(allowzero ? 1 : 0));
 
          if(msg.BuildMsg(NetMessage.MsgID.ReadTickValues, mbuf.DataBuffer(), mbuf.Length(),
-                           Identity, custid))
+                           Identity, seq))
             {
             rslt = Ctrl.QueueMessage(msg);
             }
@@ -532,7 +532,7 @@ namespace TradeClient
          int numvals = (int)ErrorCodes.BrokenResponse;
          ResultMessage res;
          Object rslt = null;
-         int bnum, erun;
+         int bnum;
          bool dealable;
          Int16 timeofs;
 
@@ -562,7 +562,7 @@ namespace TradeClient
             if((numvals & 0x10000000) != 0)
                {
                DateTime[] tstamps = null;
-               int[] priceA = null, priceB = null;
+               int[] bids = null, asks = null;
                bits = mb.ReadBitBuffer();
 
                if(bits != null)
@@ -592,7 +592,7 @@ namespace TradeClient
                   bits = mb.ReadBitBuffer();
                   if(bits != null)
                      {
-                     numvals = PackData.DecompressPrices(bits, out priceA, out priceB);
+                     numvals = PackData.DecompressPrices(bits, out bids, out asks);
                      if(numvals < 0)
                         {
                         if(numvals == (int)ErrorCodes.HuffmanTable) Ctrl.LogMessage("Bad Huffman Rate Tree", LogLevel.Severe);
@@ -628,8 +628,8 @@ namespace TradeClient
                         while(bnum < numvals)
                            {
                            valrows[bnum].TimeStamp = tstamps[bnum];
-                           valrows[bnum].BidPrice = Utility.IntToNumber(priceA[bnum]);
-                           valrows[bnum].AskPrice = Utility.IntToNumber(priceB[bnum]);
+                           valrows[bnum].BidPrice = Utility.IntToNumber(bids[bnum]);
+                           valrows[bnum].AskPrice = Utility.IntToNumber(asks[bnum]);
                            valrows[bnum].Dealable = dealable;
                            bnum++;
                            }
@@ -646,7 +646,7 @@ namespace TradeClient
                timeofs = 0;
                // Time offsets exist only from protocol version 4000 on and are coded as pairs of
                // run length and one Int16 offset for the whole run.
-               if(numvals > 0 && (int)Ctrl.CurrentCommVer >= 4000)
+               if(numvals > 0 && Ctrl.CurrentCommVer >= CommsVersion.Version_4_0)
                   {
                   try
                      {
@@ -678,7 +678,7 @@ namespace TradeClient
                   valrows[bnum].AskPrice = Utility.IntToNumber((int)mb.ReadInt32());
                   // In the uncompressed form each row carries its own offset, again only from
                   // protocol version 4000 on.
-                  if((int)Ctrl.CurrentCommVer >= 4000)
+                  if(Ctrl.CurrentCommVer >= CommsVersion.Version_4_0)
                      {
                      valrows[bnum].TimeOffset = (Int16)mb.ReadInt16();
                      }
@@ -706,15 +706,14 @@ namespace TradeClient
             // received.
             try
                {
-               bnum = (int)mb.ReadInt32();
-               retinfo.TotCount = bnum;
+               retinfo.TotCount = (int)mb.ReadInt32();
                }
             catch {}
             }
 
          if(numvals < 0)
             {
-            res.Code = (long)numvals;
+            res.Code = numvals;
             res.Message = "Bad Server Response";
             rslt = res;
             }
@@ -742,7 +741,7 @@ namespace TradeClient
          NetMessage msg = new NetMessage();
          int rslt;
 
-         if((int)Ctrl.CurrentCommVer >= 3000)
+         if(Ctrl.CurrentCommVer >= CommsVersion.Version_3_0)
             {
             rslt = -1;
             int seq = NextSeqNum();
@@ -795,7 +794,7 @@ namespace TradeClient
                val.Precision = (sbyte)mb.ReadByte(); //1 byte
                // A precision byte of -128 is turned into int.MinValue, which marks the value as
                // not set.
-               if(val.Precision <= -128) val.Precision = int.MinValue;
+               if(val.Precision <= -128) val.Precision = SymbolData.NullInt;
                val.MinQuantity = mb.ReadDouble(); // 8 bytes
                val.MaxQuantity = mb.ReadDouble(); // 8 byte
                val.InterestBuy = Utility.IntToNumber((int)mb.ReadInt32()); // 4 bytes
@@ -813,7 +812,7 @@ namespace TradeClient
                   val.Category = SymbolData.Categories.Forex;
                   val.SimpleName = val.MappedName;
                   }
-               if((int)Ctrl.CurrentCommVer >= 4000)
+               if(Ctrl.CurrentCommVer >= CommsVersion.Version_4_0)
                   {
                   val.GroupID = mb.ReadString();
                   }
@@ -924,7 +923,7 @@ namespace TradeClient
          NetMessage msg = new NetMessage();
          int rslt;
 
-         if((int)Ctrl.CurrentCommVer >= 4000)
+         if(Ctrl.CurrentCommVer >= CommsVersion.Version_4_0)
             {
             rslt = (int)ErrorCodes.BrokenResponse;
             mbuf.AddString(sym);
@@ -932,7 +931,7 @@ namespace TradeClient
             // Candle bounds move by one second, not one millisecond as for ticks.
             if((flags & RequestFlags.IncludeFirst) == 0) from = from.AddSeconds(1);
             if((flags & RequestFlags.IncludeLast) == 0) to = to.AddSeconds(-1);
-            if((flags & RequestFlags.FirstOne) != 0) to = new DateTime(0);
+            if((flags & RequestFlags.FirstOne) != 0) to = DateTime.MinValue;
             if((flags & RequestFlags.LastOne) != 0) from = new DateTime(9999, 12, 31);
             // OnlyTimes is passed in bit 0x01000000 of the count, so counts must stay below that
             // value.
@@ -962,7 +961,7 @@ namespace TradeClient
          {
          ResultMessage res;
          // If the controller has not decoded the body yet, it is decoded here, and a null result
-         // becomes a BadData result.
+         // becomes a HuffmanValues result.
          Object rslt = msg.Processed; // The message could have been converted to Processed buffer by the ClientCtrl
          if(rslt == null)
             {
@@ -1162,13 +1161,13 @@ namespace TradeClient
          NetMessage msg = new NetMessage();
          int rslt;
 
-         if((int)Ctrl.CurrentCommVer >= 4000)
+         if(Ctrl.CurrentCommVer >= CommsVersion.Version_4_0)
             {
             rslt = (int)ErrorCodes.BrokenResponse;
             mbuf.AddString(sym);
             if((flags & RequestFlags.IncludeFirst) == 0) from = from.AddSeconds(1);
             if((flags & RequestFlags.IncludeLast) == 0) to = to.AddSeconds(-1);
-            if((flags & RequestFlags.FirstOne) != 0) to = new DateTime(0);
+            if((flags & RequestFlags.FirstOne) != 0) to = DateTime.MinValue;
             if((flags & RequestFlags.LastOne) != 0) from = new DateTime(9999, 12, 31);
             mbuf.AddDateTime(from);
             mbuf.AddDateTime(to);
@@ -1216,7 +1215,7 @@ namespace TradeClient
             }
          if(numvals < 0)
             {
-            res.Code = (long)numvals;
+            res.Code = numvals;
             res.Message = "Bad Server Response";
             rslt = res;
             }
@@ -1251,7 +1250,7 @@ namespace TradeClient
          NetMessage msg = new NetMessage();
          int rslt;
 
-         if((int)Ctrl.CurrentCommVer >= 4000)
+         if(Ctrl.CurrentCommVer >= CommsVersion.Version_4_0)
             {
             rslt = (int)ErrorCodes.BrokenResponse;
             mbuf.AddString(sym);

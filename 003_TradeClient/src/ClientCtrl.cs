@@ -136,7 +136,7 @@ namespace TradeClient
             {
                 do
                 {
-                    LastIdentity = (ushort)(LastIdentity + 1);
+                    LastIdentity++;
                     if (LastIdentity > 32000)
                         LastIdentity = 1;
                 } while (AllClients.ContainsKey(LastIdentity));
@@ -180,15 +180,14 @@ namespace TradeClient
             int msgseq = msg.ClientSeq;
             if (ConnectionValid() || msg.Identity == NetMessage.MsgID.ClientInit)
             {
-                byte[] msgdata = msg.GetMsgData();
-                WriteBuffer.QueueData(msgdata);
+                WriteBuffer.QueueData(msg.GetMsgData());
                 WriteEvent.Set();
                 LogMessage("Sent Msg=" + msg.Identity + " Len=" + msg.DataLen + " Client=" + msg.ClientID + " Seq=" + msg.ClientSeq, LogLevel.Medium);
             }
             else
             {
                 LogMessage("Reject Msg=" + msg.Identity + " Len=" + msg.DataLen + " Client=" + msg.ClientID + " Seq=" + msg.ClientSeq, LogLevel.Medium);
-                msgseq = -5;
+                msgseq = (int)ErrorCodes.NoConnection;
             }
             return msgseq;
         }
@@ -227,8 +226,8 @@ namespace TradeClient
 
         /// <summary>
         /// Returns either a CandleData array or a ResultMessage with Code -6 when the payload is
-        /// too short or the count does not fit. Each candle takes 82 bytes, worked as 10 4-byte
-        /// prices... plus a 2-byte offset. This check does not cover the two DateTimes and the
+        /// too short or the count does not fit. Each candle takes 82 bytes, worked as 10 8-byte
+        /// prices plus a 2-byte offset. This check does not cover the two DateTimes and the
         /// other ints, so it is a lower bound only.
         /// </summary>
         internal object DecodeCandleMessage(NetMessage msg, out string symname)
@@ -330,7 +329,7 @@ namespace TradeClient
             NetMessage sendmsg = new NetMessage();
 
             // This needs API 4.1 or above
-            if ((int)CurrentCommVer >= 4001)
+            if (CurrentCommVer >= CommsVersion.Version_4_1)
             {
                 // Collect the required symbols for live updates
                 lock (AllClients)
@@ -688,7 +687,7 @@ namespace TradeClient
 
                             LogMessage("Client Initialised using CommVer " + CurrentCommVer, LogLevel.High);
                             BroadcastToClients(msghead);
-                            if ((int)CurrentCommVer >= (int)CommsVersion.Version_4_1)
+                            if (CurrentCommVer >= CommsVersion.Version_4_1)
                                 SendSymbolLiveTickFilter();
                             break;
                         case NetMessage.MsgID.InitSymbolGroups:
@@ -970,7 +969,7 @@ namespace TradeClient
         private void ReRequestLiveCandles()
         {
             // Only required for API 4.0 onwards
-            if ((int)CurrentCommVer >= (int)CommsVersion.Version_4_0)
+            if (CurrentCommVer >= CommsVersion.Version_4_0)
             {
                 lock (SymbolLiveCandles)
                 {

@@ -76,7 +76,7 @@ namespace TradeClient
 
         public static bool operator !=(ErrorCodesExt v1, ErrorCodesExt v2)
         {
-            return !(v1.Code == v2.Code);
+            return v1.Code != v2.Code;
         }
 
         public bool IsSuccess()

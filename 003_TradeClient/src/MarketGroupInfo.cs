@@ -198,8 +198,7 @@ namespace TradeClient
             // AdjustMins is not applied here; CalcIfActiveAt adds it for the $ and % modes only.
             DateTime loctm = TimeZoneInfo.ConvertTimeFromUtc(utc, BaseTimeZone);
 
-            bool active = CalcIfActiveAt(loctm);
-            return active;
+            return CalcIfActiveAt(loctm);
         }
         
         /// <summary>
@@ -308,36 +307,36 @@ namespace TradeClient
                 if (mi >= 0)
                 {
                     // day part
-                    string str = timeperiod.Substring(0, mi);
+                    string daypart = timeperiod.Substring(0, mi);
 
                     // 0 to -6 (SUN == 0)
                     // or yyyymmdd
 
-                    if ((Int32.TryParse(str, out fday) == false))
+                    if (!Int32.TryParse(daypart, out fday))
                     {
                         fday = Int32.MinValue;
-                        if (str == "SUN") fday = 0;
-                        if (str == "MON") fday = -1;
-                        if (str == "TUE") fday = -2;
-                        if (str == "WED") fday = -3;
-                        if (str == "THU") fday = -4;
-                        if (str == "FRI") fday = -5;
-                        if (str == "SAT") fday = -6;
-                        if (str == "ALL") fday = -10;
-                        if (str == "WEEK") fday = -11;
-                        if (str == "WKEND") fday = -12;
+                        if (daypart == "SUN") fday = 0;
+                        if (daypart == "MON") fday = -1;
+                        if (daypart == "TUE") fday = -2;
+                        if (daypart == "WED") fday = -3;
+                        if (daypart == "THU") fday = -4;
+                        if (daypart == "FRI") fday = -5;
+                        if (daypart == "SAT") fday = -6;
+                        if (daypart == "ALL") fday = -10;
+                        if (daypart == "WEEK") fday = -11;
+                        if (daypart == "WKEND") fday = -12;
                     }
 
-                    string str2 = timeperiod.Substring(mi + 1);
+                    string timepart = timeperiod.Substring(mi + 1);
 
                     // HHMM-HHMM (2359-0000)
-                    if (str2.Length == 9 && str2[4] == '-')
+                    if (timepart.Length == 9 && timepart[4] == '-')
                     {
-                        if (Int32.TryParse(str2.Substring(0, 4), out fromtm) == false)
+                        if (!Int32.TryParse(timepart.Substring(0, 4), out fromtm))
                         {
                             fromtm = Int32.MinValue;
                         }
-                        if (Int32.TryParse(str2.Substring(5), out totm) == false)
+                        if (!Int32.TryParse(timepart.Substring(5), out totm))
                         {
                             totm = Int32.MinValue;
                         }
@@ -422,7 +421,7 @@ namespace TradeClient
                     DayOfWeek dw = ltime.DayOfWeek;
                     forday = dw == DayOfWeek.Sunday || dw == DayOfWeek.Saturday;
                 }
-                if (forday == true)
+                if (forday)
                 {
                     int ntime = (Int16)ltime.TimeOfDay.TotalMinutes;
 

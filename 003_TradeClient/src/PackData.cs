@@ -233,7 +233,7 @@ namespace TradeClient
 					else
 					{
 						val = 0;
-						count = -12;
+						count = (int)ErrorCodes.HuffmanValues;
 					}
 
 					// Work out combo value
@@ -246,7 +246,7 @@ namespace TradeClient
 			else
 			{
 				dates = null;
-				count = -11;
+				count = (int)ErrorCodes.HuffmanTable;
 			}
 
 			return count;
@@ -294,7 +294,7 @@ namespace TradeClient
 					else
 					{
 						val = code;
-						count = -12;
+						count = (int)ErrorCodes.HuffmanValues;
 					}
 
 					// Work out combo value
@@ -316,7 +316,7 @@ namespace TradeClient
 					else
 					{
 						val = code;
-						count = -12;
+						count = (int)ErrorCodes.HuffmanValues;
 					}
 
 					// Work out combo value
@@ -330,7 +330,7 @@ namespace TradeClient
 			{
 				bids = null;
 				asks = null;
-				count = -11;
+				count = (int)ErrorCodes.HuffmanTable;
 			}
 
 			return count;

@@ -124,8 +124,8 @@ namespace TradeClient
             data.AddInt32((UInt32)Utility.NumberToInt(InterestBuy));
             data.AddInt32((UInt32)Utility.NumberToInt(InterestSell));
             data.AddDateTime(TimeStamp);
-            data.AddByte((byte)(Active == true ? 1 : 0));
-            data.AddByte((byte)(Dealable == true ? 1 : 0));
+            data.AddByte((byte)(Active ? 1 : 0));
+            data.AddByte((byte)(Dealable ? 1 : 0));
 
             data.AddInt32((UInt32)Utility.NumberToInt(BidPrice));
             data.AddInt32((UInt32)Utility.NumberToInt(AskPrice));

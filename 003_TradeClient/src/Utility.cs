@@ -220,7 +220,7 @@ namespace TradeClient
         /// <returns>true if zero number</returns>
         public static bool IsZeroNumber(int dec)
         {
-            int exp = ((int)(dec >> 27)) & 0xF;
+            int exp = (dec >> 27) & 0xF;
             // Zero mantissa with exponent 0 or 0xF is zero; other exponents with zero mantissa are
             // the sentinels.
             return (((dec & Utility.MaxNumber) == 0)
