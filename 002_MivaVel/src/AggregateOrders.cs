@@ -16,8 +16,8 @@ namespace MivaVel
         internal readonly MainWin.ModelTypes CurrentModel;
         private ClientComm.PriceDataRow CurTick;
 
-        private double TotalSide1;
-        private double TotalSide2;
+        private double NetQuantity;
+        private double NetOpenValue;
 
         private double BuyStopProfit;
         private double SellStopProfit;
@@ -145,8 +145,8 @@ namespace MivaVel
             SellStopProfit = 0.0;
             BuyDepositProfit = 0.0;
             SellDepositProfit = 0.0;
-            TotalSide1 = 0.0;
-            TotalSide2 = 0.0;
+            NetQuantity = 0.0;
+            NetOpenValue = 0.0;
             AvgOpenPrice = 0.0;
             AvgOpenIsBuy = true;
             TotOpenSpread = 0.0;
@@ -181,14 +181,14 @@ namespace MivaVel
                 // Skipped when either net total is zero, which also keeps a fully hedged book
                 // (equal buy and sell quantity) from dividing by zero; AvgOpenPrice then stays 0.0
                 // and AvgOpenIsBuy stays true.
-                if (TotalSide1 != 0.0 && TotalSide2 != 0.0)
+                if (NetQuantity != 0.0 && NetOpenValue != 0.0)
                 {
                     // Net average entry price: buys add and sells subtract both quantity and
                     // quantity*price, so e.g. buy 3 @1.2000 and sell 1 @1.1000 gives
                     // (3.6000-1.1000)/(3-1) = 1.2500, treated as a buy because the net quantity 2
                     // is positive.
-                    AvgOpenPrice = TotalSide2 / TotalSide1;
-                    AvgOpenIsBuy = TotalSide1 > 0.0;
+                    AvgOpenPrice = NetOpenValue / NetQuantity;
+                    AvgOpenIsBuy = NetQuantity > 0.0;
 
                     if (CurrentModel == MainWin.ModelTypes.Zen10)
                     {
@@ -274,12 +274,12 @@ namespace MivaVel
                             }
                         }
 
-                        int gloptake = TradingCtrl.GetGlobalTakeProfit(out GlobalTakeActive);
+                        int globtake = TradingCtrl.GetGlobalTakeProfit(out GlobalTakeActive);
                         if (GlobalTakeProfit == 0.0)
-                            GlobalTakeProfit = CalculateNewGlobalTakeProfit(gloptake);
-                        double tempopt = GlobalTakeProfit;
+                            GlobalTakeProfit = CalculateNewGlobalTakeProfit(globtake);
+                        double temptake = GlobalTakeProfit;
 
-                        GlobalTakeProfitValue = (int)Math.Floor(TradeOrder.CalcProfit(AvgOpenPrice, tempopt, AvgOpenIsBuy) + 0.5);
+                        GlobalTakeProfitValue = (int)Math.Floor(TradeOrder.CalcProfit(AvgOpenPrice, temptake, AvgOpenIsBuy) + 0.5);
 
                         needChange = false;
                         if (GlobalTakeActive)
@@ -289,17 +289,17 @@ namespace MivaVel
                                 // For take-profit, "tighter" is the opposite direction to the
                                 // stop: lower for a net buy and higher for a net sell, so the
                                 // nearest target wins.
-                                if (CurrTakeProfit == 0.0 || tempopt < CurrTakeProfit)
+                                if (CurrTakeProfit == 0.0 || temptake < CurrTakeProfit)
                                     needChange = true;
                             }
                             else
                             {
-                                if (CurrTakeProfit == 0.0 || tempopt > CurrTakeProfit)
+                                if (CurrTakeProfit == 0.0 || temptake > CurrTakeProfit)
                                     needChange = true;
                             }
                             if (needChange)
                             {
-                                CurrTakeProfit = tempopt;
+                                CurrTakeProfit = temptake;
                                 CurrTakeMessage = ResourceSupport.DecodeStr(Resources.OrderClose_GlobalTakeProfit);
                             }
                         }
@@ -478,8 +478,8 @@ namespace MivaVel
                     BuyDepositProfit += sideprofit;
                     if (ord.OpenTime < BuyOpenAt)
                         BuyOpenAt = ord.OpenTime;
-                    TotalSide1 += ord.Quantity;
-                    TotalSide2 += (ord.Quantity * ord.OpenPrice);
+                    NetQuantity += ord.Quantity;
+                    NetOpenValue += (ord.Quantity * ord.OpenPrice);
                 }
                 else
                 {
@@ -492,8 +492,8 @@ namespace MivaVel
                     SellDepositProfit += sideprofit;
                     if (ord.OpenTime < SellOpenAt)
                         SellOpenAt = ord.OpenTime;
-                    TotalSide1 -= ord.Quantity;
-                    TotalSide2 -= (ord.Quantity * ord.OpenPrice);
+                    NetQuantity -= ord.Quantity;
+                    NetOpenValue -= (ord.Quantity * ord.OpenPrice);
                 }
 
                 TotOpenDepProfit += sideprofit;

@@ -287,12 +287,9 @@ namespace MivaVel
                 int bottom;
                 int body1;
                 int body2;
-                int testy;
 
-                testy = CalcPositionY(candle.High);
-                top = testy;
-                testy = CalcPositionY(candle.Low);
-                bottom = testy;
+                top = CalcPositionY(candle.High);
+                bottom = CalcPositionY(candle.Low);
                 // Screen y grows downward, so body1 is always the higher price and body2 - body1
                 // is never negative.
                 if (candle.Close > candle.Open)
@@ -520,7 +517,7 @@ namespace MivaVel
                         testdata = CandleList[testidx];
                         testval = testdata.MovAvgs[movidx];
                         if (testval != 0 && testdata.Close > 0)
-                            points.Add(new Point((int)(idx * CandleWid + (CandleWid * 0.5)), CalcPositionY((double)(testval))));
+                            points.Add(new Point((int)(idx * CandleWid + (CandleWid * 0.5)), CalcPositionY(testval)));
                         else if (points.Count > 0)
                             points.Add(new Point((int)(idx * CandleWid + (CandleWid * 0.5)), points[points.Count - 1].Y));
                     }
@@ -550,7 +547,7 @@ namespace MivaVel
             {
                 double maxval = TradeOrder.Increase(price, band[idx] * ProfitBandCount * 0.75);
                 double minval = TradeOrder.Decrease(price, band[idx] * ProfitBandCount * 0.75);
-                bandsz = (int)(CalcPositionY(minval) - CalcPositionY(maxval));
+                bandsz = CalcPositionY(minval) - CalcPositionY(maxval);
                 idx++;
             } while (idx < band.Length && bandsz < Height);
             // The loop has already moved one past the chosen step, so step back.
@@ -639,14 +636,14 @@ namespace MivaVel
                 if (bnd == 0)
                 {
                     if (fortxt)
-                        Surf.DrawString((bnd).ToString(), SmallFont, brush, Width, statpos, strfmt_pos);
+                        Surf.DrawString(bnd.ToString(), SmallFont, brush, Width, statpos, strfmt_pos);
                     else
                         Surf.DrawLine(pen, 0, testpos, Width, testpos);
                 }
                 else
                 {
                     if (fortxt)
-                        Surf.DrawString((bnd).ToString(), SmallFont, brush, Width, statpos, strfmt_pos);
+                        Surf.DrawString(bnd.ToString(), SmallFont, brush, Width, statpos, strfmt_pos);
                     else
                         Surf.DrawLine(pen, 0, statpos, Width, statpos);
                     if (bothdir)

@@ -261,7 +261,7 @@ namespace MivaVel
             this.UserAccount.ReadSettings(this.MainConfig);
             this.UserSettings.UpdateSymbols(null, this.SymbolSelect);
 
-            string server = this.MainConfig.GetString("OPTIONS", "ServerName", null);
+            string setting = this.MainConfig.GetString("OPTIONS", "ServerName", null);
 
             for(int i=0; i<this.ServerList.Count; i++)
             {
@@ -269,7 +269,7 @@ namespace MivaVel
 
                 // The first server is preselected, and a later match with the saved name overrides
                 // it.
-                if(i == 0 || this.ServerList[i].Name == server)
+                if(i == 0 || this.ServerList[i].Name == setting)
                 {
                     this.ServerSelect.SelectedIndex = i;
                 }
@@ -294,14 +294,14 @@ namespace MivaVel
             // treated as a simple average.
             for(int i=0; i<maisema.Length; i++)
             {
-                int maislin = 1;
+                int matype = 1;
 
                 if(i < matypes.Length)
                 {
-                    maislin = int.Parse(matypes[i]);
+                    matype = int.Parse(matypes[i]);
                 }
 
-                if(maislin == 0)
+                if(matype == 0)
                 {
                     maisema[i] = false;
                 }
@@ -394,12 +394,12 @@ namespace MivaVel
                 this.SpeedButton1.Checked = true;
             }
 
-            server = this.MainConfig.GetString("RUN", "OpenWith", null);
+            setting = this.MainConfig.GetString("RUN", "OpenWith", null);
             this.OpenOrderMode = OpenModes.None;
 
-            if(server != null)
+            if(setting != null)
             {
-                string[] parts = server.Split(':');
+                string[] parts = setting.Split(':');
 
                 // The "OpenWith" and "CloseWith" settings are "Mode:p1:p2..." strings. The mode
                 // must be an enum member name, and the parameters must parse as doubles or an
@@ -413,12 +413,12 @@ namespace MivaVel
                 }
             }
 
-            server = this.MainConfig.GetString("RUN", "CloseWith", null);
+            setting = this.MainConfig.GetString("RUN", "CloseWith", null);
             this.CloseOrderMode = CloseModes.None;
 
-            if(server != null)
+            if(setting != null)
             {
-                string[] parts = server.Split(':');
+                string[] parts = setting.Split(':');
 
                 this.CloseOrderMode = (CloseModes)Enum.Parse(typeof(CloseModes), parts[0]);
                 this.CloseOrderParams = new double[parts.Length - 1];
@@ -583,50 +583,50 @@ namespace MivaVel
 
             this.MainConfig.SetInt("RUN", "AutoSlow", this.AutoSlowDown);
 
-            string maline = "";
-            string mater = "";
-            string mabrg = "";
-            string moffs = "";
+            string malengths = "";
+            string matypes = "";
+            string macolours = "";
+            string maoffsets = "";
 
             for(int i=0; i<CandleData.MALength.Length; i++)
             {
                 if(i > 0)
                 {
-                    maline += ",";
-                    mater += ",";
-                    mabrg += ",";
-                    moffs += ",";
+                    malengths += ",";
+                    matypes += ",";
+                    macolours += ",";
+                    maoffsets += ",";
                 }
 
-                maline += CandleData.MALength[i].ToString();
+                malengths += CandleData.MALength[i].ToString();
 
                 if(CandleData.MAIsEma[i])
                 {
-                    mater += "1";
+                    matypes += "1";
                 }
                 else
                 {
-                    mater += "0";
+                    matypes += "0";
                 }
 
                 if(this.MainChart.MAColours[i].IsNamedColor)
                 {
-                    mabrg += this.MainChart.MAColours[i].ToKnownColor().ToString();
+                    macolours += this.MainChart.MAColours[i].ToKnownColor().ToString();
                 }
                 else
                 {
                     // The colour is masked to 24 bits and written as six hex digits to match the
                     // "#RRGGBB" form parsed on load.
-                    mabrg += "#" + (this.MainChart.MAColours[i].ToArgb() & 0x0FFFFFF).ToString("X6");
+                    macolours += "#" + (this.MainChart.MAColours[i].ToArgb() & 0x0FFFFFF).ToString("X6");
                 }
 
-                moffs += this.MainChart.MAOffsets[i].ToString();
+                maoffsets += this.MainChart.MAOffsets[i].ToString();
             }
 
-            this.MainConfig.SetString("CHART", "MALengths", maline);
-            this.MainConfig.SetString("CHART", "MATypes", mater);
-            this.MainConfig.SetString("CHART", "MAColours", mabrg);
-            this.MainConfig.SetString("CHART", "MAOffsets", moffs);
+            this.MainConfig.SetString("CHART", "MALengths", malengths);
+            this.MainConfig.SetString("CHART", "MATypes", matypes);
+            this.MainConfig.SetString("CHART", "MAColours", macolours);
+            this.MainConfig.SetString("CHART", "MAOffsets", maoffsets);
             this.MainConfig.SetInt("CHART", "PriceBands", this.MainChart.ProfitBandCount);
 
             this.UserAccount.SaveSettings(this.MainConfig);
@@ -665,7 +665,7 @@ namespace MivaVel
 
         private void MenuToolsAbout_Click(object sender, EventArgs e)
         {
-            if(this.RunningState == CandlesInView)
+            if(this.RunningState == 200)
             {
                 this.ChangeRunningSpeed(this.RunSpeeds[0]);
             }
@@ -682,7 +682,7 @@ namespace MivaVel
         /// <summary>
         /// Timer-driven state machine. -1 rebuilds lists; 0 checks the login; 1 picks the symbol; 5
         /// generates random ticks; 10 to 12 load ticks; 99 resets the run; 100 is the 3 s
-        /// countdown; 200 (CandlesInView) is running; 201 and 202 end the run; 1000 asks for login.
+        /// countdown; 200 is running; 201 and 202 end the run; 1000 asks for login.
         /// Values 90 and 1001 have no case and so stay idle.
         /// </summary>
         private void MainTimer_Tick(object sender, EventArgs e)
@@ -900,7 +900,7 @@ namespace MivaVel
                     if(Environment.TickCount - this.RunningStateTime >= 3000)
                     {
                         this.StatusBarInfo.Text = ResourceSupport.FormatStr(Properties.Resources.Status_Running, "");
-                        this.RunningState = CandlesInView;
+                        this.RunningState = 200;
                         this.RunningStateTime = Environment.TickCount;
                         this.RunningPrevTime = this.RunningStateTime;
                         this.RunningCurrentTime = 0;
@@ -1023,15 +1023,15 @@ namespace MivaVel
                     this.CompleteRun();
                     this.StatusBarInfo.Text = ResourceSupport.DecodeStr(Properties.Resources.Status_Complete);
 
-                    string msg2 = this.RunningSymbol + " @ " + this.CandleList[this.FirstCandle].Time.ToString("yyyy-MM-dd HH:mm");
-                    msg2 += " -> " + this.CandleList[this.CurrentCandle].Time.ToString("yyyy-MM-dd HH:mm");
-                    msg2 += " -- Closed = " + this.ClosedOrders.ToString();
-                    msg2 += " / " + this.ClosedPpProfit.ToString("F2") + " / " + this.ClosedSpread.ToString("F2");
-                    msg2 += " -- Open = " + (this.OrdersList.Count - this.ClosedOrders).ToString();
-                    msg2 += " / " + this.OrderTotals.TotOpenPpProfit.ToString("F2") + " / " + this.OrderTotals.TotOpenSpread.ToString("F2");
-                    msg2 += " -- Total = " + this.OrdersList.Count.ToString();
-                    msg2 += " / " + (this.OrderTotals.TotOpenPpProfit + this.ClosedPpProfit).ToString("F2") + " / " + (this.OrderTotals.TotOpenSpread + this.ClosedSpread).ToString("F2");
-                    this.LogMessage(msg2);
+                    string summary = this.RunningSymbol + " @ " + this.CandleList[this.FirstCandle].Time.ToString("yyyy-MM-dd HH:mm");
+                    summary += " -> " + this.CandleList[this.CurrentCandle].Time.ToString("yyyy-MM-dd HH:mm");
+                    summary += " -- Closed = " + this.ClosedOrders.ToString();
+                    summary += " / " + this.ClosedPpProfit.ToString("F2") + " / " + this.ClosedSpread.ToString("F2");
+                    summary += " -- Open = " + (this.OrdersList.Count - this.ClosedOrders).ToString();
+                    summary += " / " + this.OrderTotals.TotOpenPpProfit.ToString("F2") + " / " + this.OrderTotals.TotOpenSpread.ToString("F2");
+                    summary += " -- Total = " + this.OrdersList.Count.ToString();
+                    summary += " / " + (this.OrderTotals.TotOpenPpProfit + this.ClosedPpProfit).ToString("F2") + " / " + (this.OrderTotals.TotOpenSpread + this.ClosedSpread).ToString("F2");
+                    this.LogMessage(summary);
 
                     this.FinishRunning();
                     break;
@@ -1109,7 +1109,7 @@ namespace MivaVel
 
         private void DisplayAlert(string title, string issue, bool minspeed)
         {
-            if(minspeed && this.RunningState == CandlesInView)
+            if(minspeed && this.RunningState == 200)
             {
                 this.ChangeRunningSpeed(this.RunSpeeds[0]);
             }
@@ -1223,18 +1223,14 @@ namespace MivaVel
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keydat)
         {
-            switch((int)keydat)
+            // Trading keys act only while a run is going, as the trading controls do. Speed
+            // keys also work between runs, where they pick the speed the next run starts at.
+            if((this.RunningState == 200 || (keydat >= Keys.D1 && keydat <= Keys.D5)) && this.HandleKeyPress(keydat))
             {
-                default:
-                    // Trading keys act only while a run is going, as the trading controls do. Speed
-                    // keys also work between runs, where they pick the speed the next run starts at.
-                    if((this.RunningState == CandlesInView || (keydat >= Keys.D1 && keydat <= Keys.D5)) && this.HandleKeyPress(keydat))
-                    {
-                        return true;
-                    }
-
-                    return base.ProcessCmdKey(ref msg, keydat);
+                return true;
             }
+
+            return base.ProcessCmdKey(ref msg, keydat);
         }
 
         private bool HandleKeyPress(Keys key)
@@ -1448,11 +1444,11 @@ namespace MivaVel
                 this.StartRunning.Image = Properties.Resources.StopHS;
                 this.EnableInterfaceControls(false);
             }
-            else if(this.RunningState == CandlesInView)
+            else if(this.RunningState == 200)
             {
                 this.RunningState = 201;
             }
-            else if(this.RunningState > 0 && this.RunningState < CandlesInView)
+            else if(this.RunningState > 0 && this.RunningState < 200)
             {
                 this.StatusBarInfo.Text = ResourceSupport.DecodeStr(Properties.Resources.Status_Stopped);
                 this.FinishRunning();
@@ -1825,7 +1821,7 @@ namespace MivaVel
         private void CheckAutoOpen(CandleData curcan)
         {
             // Auto open runs only while the simulation is running and a direction bit is set.
-            if(this.RunningState == CandlesInView && (this.OpenOrderDirection & 3) != 0)
+            if(this.RunningState == 200 && (this.OpenOrderDirection & 3) != 0)
             {
                 switch(this.OpenOrderMode)
                 {
@@ -1852,7 +1848,7 @@ namespace MivaVel
 
         private void CheckAutoClose(CandleData curcan)
         {
-            if(this.RunningState == CandlesInView && this.AutoCloseMode)
+            if(this.RunningState == 200 && this.AutoCloseMode)
             {
                 switch(this.CloseOrderMode)
                 {
@@ -1966,10 +1962,9 @@ namespace MivaVel
                 if(okay)
                 {
                     ClientComm.PriceDataRow tkrow = this.TickList[this.RunningTickIndex];
-                    int runcount = this.UserAccount.NumberOfRuns;
                     // The identity is the run number then the order's sequence in the run, four
                     // digits each. For example, run 12, order 3 gives "00120003".
-                    TradeOrder newrow = new TradeOrder((runcount.ToString("0000")) + ((this.ClosedOrders + this.OrderTotals.OpenOrders + 1).ToString("0000")), this.RunningCandleTime, tkrow, forbuy);
+                    TradeOrder newrow = new TradeOrder(this.UserAccount.NumberOfRuns.ToString("0000") + ((this.ClosedOrders + this.OrderTotals.OpenOrders + 1).ToString("0000")), this.RunningCandleTime, tkrow, forbuy);
 
                     newrow.RunTime = this.UserAccount.RunTime;
                     newrow.Quantity = ordnow;
@@ -2467,7 +2462,7 @@ namespace MivaVel
                 TradeOrder ord = this.UserAccount.OrdersList[i];
 
                 // Closed orders are grouped by RunTime. A newer run time starts a new run, resets
-                // the session total and, after the first few rows, adds a blank separator row.
+                // the session total and, for every run after the first, adds a blank separator row.
                 if(ord.RunTime > this.UserAccount.RunTime)
                 {
                     this.UserAccount.RunTime = ord.RunTime;
@@ -2556,7 +2551,7 @@ namespace MivaVel
 
             // Times appear without dates while a run is active and with dates when history is
             // rebuilt.
-            if(this.RunningState >= CandlesInView)
+            if(this.RunningState >= 200)
             {
                 tformat = "HH:mm:ss";
             }

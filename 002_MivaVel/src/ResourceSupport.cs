@@ -14,9 +14,9 @@ namespace MivaVel
             return DecodeStr(Properties.Resources.ResourceManager.GetString(strname));
         }
 
-        internal static string FormatStr(string str, params object[] o1)
+        internal static string FormatStr(string str, params object[] args)
         {
-            return String.Format(DecodeStr(str), o1);
+            return String.Format(DecodeStr(str), args);
         }
 
         /// <summary>
