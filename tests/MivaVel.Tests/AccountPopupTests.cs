@@ -71,7 +71,8 @@ namespace MivaVel.Tests
             again.LoadOrders();
             Assert.Empty(again.OrdersList);
         }
-            [Fact]
+
+        [Fact]
         public void AccountSettingsAreReadWithTheirOrders()
         {
             string file = UseTempFolder();

@@ -350,7 +350,7 @@ namespace MivaVel.Tests
                 Set(win, "RunningState", 200);
                 win.Close();
                 Assert.False(win.IsDisposed);
-                var alerts = (ICollection)Get<object>(win, "Notifications");
+                var alerts = Get<ICollection>(win, "Notifications");
                 Assert.Single(alerts);
                 alerts.GetType().GetMethod("Clear").Invoke(alerts, null);
 

@@ -17,7 +17,7 @@ namespace MivaVel.Tests
             {
                 Assert.Equal("RandomTicks", WinHelper.Get<string>(win, "RunningSymbol"));
                 Assert.True(WinHelper.Get<List<CandleData>>(win, "CandleList").Count >= 200);
-                Assert.True(WinHelper.Get<System.Windows.Forms.Form>(win, "TradingCtrl").Visible);
+                Assert.True(WinHelper.Get<Form>(win, "TradingCtrl").Visible);
                 Assert.Equal(-1, WinHelper.Get<int>(win, "RunningState"));
             }
             finally
