@@ -30,5 +30,5 @@ mono stubs/PriceServer/bin/Debug/net48/PriceServer.exe 11112 "$PRICES" &
 PRICE_PID=$!
 trap 'kill $LOGIN_PID $PRICE_PID 2>/dev/null' EXIT
 
-APP=002_MivaVel/bin/Debug/net48/MivaVel.exe
+APP=MivaVel/bin/Debug/net48/MivaVel.exe
 if [ -n "$DISPLAY" ]; then mono "$APP"; else xvfb-run -a -s "-screen 0 1400x900x24" mono "$APP"; fi
